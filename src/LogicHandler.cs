@@ -239,7 +239,7 @@ namespace MES接口
                     sql.Append("Insert into MakeSerial (ms_id, ms_code, ms_sncode ,ms_prodcode, ms_indate,");
                     sql.Append("ms_wccode,ms_craftcode,ms_craftname,ms_nextstepcode,ms_status,ms_makecode) select MAKESERIAL_SEQ.NEXTVAL,");
                     sql.Append("'" + iSncode + "','" + iSncode + "',ma_prodcode,sysdate,ma_wccode,ma_craftcode,ma_craftname,'" + FirstStep + "',0,ma_code ");
-                    sql.Append("from make left join makecraftdetail on ma_code =mcd_macode where ma_code='" + iMakecode + "'");                    
+                    sql.Append("from make left join makecraftdetail on ma_code =mcd_macode and mcd_stepcode='" + FirstStep + "' where ma_code='" + iMakecode + "'");                    
                     dh.ExecuteSql(sql.ToString(), "insert");
                 }
                 return true;

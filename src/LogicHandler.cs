@@ -877,7 +877,7 @@ namespace MES接口
             sql.Append("mp_craftcode,mp_craftname,mp_kind,mp_result,mp_indate,mp_inman,mp_wccode,mp_linecode,mp_sourcecode) ");
             sql.Append("select MakeProcess_seq.nextval, ma_code,ma_id,ms_code,ms_sncode,mcd_stepcode,mcd_stepname,");
             sql.Append("ma_craftcode,ma_craftname,ma_kind,'" + result + "',sysdate,'" + iUserName + "',ma_wccode,ma_linecode,''");
-            sql.Append("from make left join makecraftdetail on mcd_macode=ma_code left join makeserial on ms_makecode=ma_code ");
+            sql.Append("from make left join makecraftdetail on mcd_macode=ma_code left join makeserial on ms_makecode=ma_code and ms_stepcode=mcd_stepcode ");
             sql.Append("where ms_sncode='" + iSnCode + "' and ma_code='" + iMakeCode + "'");
             dh.ExecuteSql(sql.ToString(), "insert");
             sql.Clear();
@@ -1065,42 +1065,43 @@ namespace MES接口
                 if (ReduceIf == "-1")
                 {
                     sql.Clear();
-                    sql.Append("select msl_location,msl_table, max(msl_baseqty) baseqty from makesmtlocation msl_makecode='" + iMakeCode + "' and ");
+                    sql.Append("select msl_location,msl_table, max(msl_baseqty) baseqty from makesmtlocation where msl_makecode='" + iMakeCode + "' and ");
                     sql.Append("msl_linecode='" + lineCode + "' and msl_status=0 and msl_remainqty>0 and msl_invalidtime is null group by msl_location,msl_table");
                     temp = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
                     for (int i = 0; i < temp.Rows.Count; i++)
                     {
                         sql.Clear();
-                        sql.Append("selet msl_id,msl_remainqty from makesmtlocation where msl_makecode='" + iMakeCode + "' and msl_linecode='" + lineCode + "' ");
+                        sql.Append("select msl_id,msl_remainqty from makesmtlocation where msl_makecode='" + iMakeCode + "' and msl_linecode='" + lineCode + "' ");
                         sql.Append("and msl_status=0 and msl_remainqty>0 and msl_invalidtime is null and rownum<3 order by msl_id asc ");
                         DataTable temp2 = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
-                        for (int j = 0; j < temp.Rows.Count; j++)
+                        for (int j = 0; j < temp2.Rows.Count; j++)
                         {
-                            double val = (double)temp.Rows[i]["baseqty"];
-                            double val2 = (double)temp.Rows[i]["msl_remainqty"];
+                            double val = Convert.ToDouble(temp.Rows[i]["baseqty"]);
+                            double val2 = Convert.ToDouble(temp2.Rows[j]["msl_remainqty"]);
                             string msl_id = temp2.Rows[j]["msl_id"].ToString();
                             if (val > 0)//RemainQty>val剩余数量大于消耗数，RemainQty==val剩余数等第消耗数,RemainQty小于val剩余数小于消耗数
                             {
                                 if (val2 <= val)//判断消耗数，剩余数等于消耗数
                                 {
                                     sql.Clear();
-                                    sql.Append("update makesourcestock set msl_remainqty=0,msl_invalidtime =sysdate, msl_validtime =(case when msl_validtime ");
-                                    sql.Append("is null then sysdate else  msl_validtime),msl_status=-1 where msl_id=" + msl_id);
+                                    sql.Append("update makesmtlocation set msl_remainqty=0,msl_invalidtime =sysdate, msl_validtime =(case when msl_validtime ");
+                                    sql.Append("is null then sysdate else  msl_validtime end),msl_status=-1 where msl_id=" + msl_id);
                                     dh.ExecuteSql(sql.ToString(), "update");
                                     val -= val2;
                                 }
                                 else
                                 {
                                     sql.Clear();
-                                    sql.Append("update makesourcestock set msl_remainqty=msl_remainqty-NVL(msl_baseqty,0),msl_efftime=(case when");
-                                    sql.Append("msl_validtime is null then sysdate else msl_validtime) where msl_id=" + msl_id);
+                                    sql.Append("update makesmtlocation set msl_remainqty=msl_remainqty-NVL(msl_baseqty,0),msl_efftime=(case when ");
+                                    sql.Append("msl_validtime is null then sysdate else msl_validtime end) where msl_id=" + msl_id);
+                                    dh.ExecuteSql(sql.ToString(), "update");
                                     val = 0.0;
                                 }
                             }
                             else
                             {
 
-                                dh.ExecuteSql("update makesourcestock set msl_efftime=sysdate where msl_id=" + msl_id, "update");
+                                dh.ExecuteSql("update makesmtlocation set msl_efftime=sysdate where msl_id=" + msl_id, "update");
                             }
                         }
                     }
@@ -1293,7 +1294,7 @@ namespace MES接口
                 DataTable SourceCheck = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
                 if (MaBatchNumber != "0")
                 {
-                    if (SourceCheck.Rows.Count > 0)
+                    if (SourceCheck.Rows[0]["cn"].ToString() != "0")
                     {
                         oErrorMessage = "批次物料：" + iSnCode + "，岗位备料不足";
                         return false;
@@ -1303,7 +1304,7 @@ namespace MES接口
                 {
                     sql.Clear();
                     sql.Append("select mss_prodcode , max(mss_baseqty) baseqty from makesourcestock ");
-                    sql.Append("mss_makecode='" + iMakeCode + "' and mss_stepcode='" + stepCode + "'  and mss_linecode='" + LineCode + "' group by mss_prodcode");
+                    sql.Append("where mss_makecode='" + iMakeCode + "' and mss_stepcode='" + stepCode + "'  and mss_linecode='" + LineCode + "' group by mss_prodcode");
                     DataTable prodCode = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
                     for (int a = 0; a < prodCode.Rows.Count; a++)
                     {
@@ -1332,7 +1333,7 @@ namespace MES接口
                                 else if (tempRemain >= tempbase)
                                 {
 
-                                    dh.ExecuteSql("update makesourcestock set mss_remain = mss_remain-baseqty where mss_id =" + tempid, "select");
+                                    dh.ExecuteSql("update makesourcestock set mss_remain = mss_remain-" + tempbase + " where mss_id =" + tempid, "select");
                                     tempbase = 0;
                                 }
                             }
@@ -1345,7 +1346,7 @@ namespace MES接口
             dh.UpdateByCondition("makeserial", "ms_nextstepcode=(select mcd_nextstepcode from makeCraftdetail  where mcd_macode ='" + iMakeCode + "' and mcd_stepcode ='" + stepCode + "'),ms_status = 1,ms_stepcode ='" + stepCode + "'", "ms_sncode='" + iSnCode + "'");               
             InsertMakeProcess(iSnCode, iMakeCode, iResult, iUserName);
             //判定当前序列号是否走完所有工序更改序列号状态
-            object TempObj = dh.getFieldDataByCondition("makecraftdetail", "mcd_nextstepcode", "mcd_macode='" + iMakeCode + "'");
+            object TempObj = dh.getFieldDataByCondition("makecraftdetail", "mcd_nextstepcode", "mcd_macode='" + iMakeCode + "' and mcd_stepcode='" + stepCode + "'");
             if (TempObj == null || TempObj.ToString() == "")
             {
                 dh.UpdateByCondition("makeserial", "ms_status=2", "ms_sncode='" + iSnCode + "'");
@@ -1446,7 +1447,7 @@ namespace MES接口
         /// <param name="iMakeCode"></param>
         public static void UpDateNextStepCode(string iSnCode,string iMakeCode)
         {
-            dh.ExecuteSql("update makeserial set ms_stepcode=(select mcd_nextstepcode from makecraftdetail where mcd_macode='"+iMakeCode+"') where ms_sncode='"+iSnCode+"'","update");
+            dh.ExecuteSql("update makeserial set ms_stepcode=(select mcd_nextstepcode from makecraftdetail where mcd_macode='"+iMakeCode+"' and mcd_stepcode=ms_stepcode) where ms_sncode='"+iSnCode+"'","update");
         }
 
         #endregion

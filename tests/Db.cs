@@ -58,5 +58,12 @@ namespace MES接口.Tests
             }
             return id;
         }
+
+        /// <summary>Serial sn of make pM, waiting for step p + step.</summary>
+        public static void Serial(string p, string sn, string step)
+        {
+            Run("insert into makeserial (ms_id, ms_code, ms_sncode, ms_makecode, ms_prodcode, ms_indate, ms_nextstepcode, ms_status) values (makeserial_seq.nextval, '"
+                + sn + "', '" + sn + "', '" + p + "M', '" + p + "P', sysdate, '" + p + step + "', 0)");
+        }
     }
 }

@@ -1146,10 +1146,10 @@ namespace MES接口
                     sql.Clear();
                     sql.Append("insert into Craftmaterial (cm_id,cm_makecode,cm_maid,cm_maprodcode, cm_soncode,cm_mscode");
                     sql.Append(",cm_sncode,cm_stepcode,cm_stepname, cm_craftcode, cm_craftname, cm_barcode, cm_inqty,");
-                    sql.Append("cm_indate,cm_inman,cm_linecode,cm_wccode,cm_sourcecode,cm_spid) select Craftmaterial_seq.nextval,");
+                    sql.Append("cm_indate,cm_inman,cm_linecode,cm_wccode,cm_sourcecode,cm_spid,cm_mccode) select Craftmaterial_seq.nextval,");
                     sql.Append("ma_code,ma_id,ma_prodcode,'"+iSonCode+"',ms_code,ms_sncode,mcd_stepcode,'" + stepName + "',ma_craftcode, ma_craftname,");
-                    sql.Append("'" + iBarcode + "','" + Remain + "',sysdate,'" + iUserName + "',ma_linecode,ma_wccode,'" + stepCode + "',sp_id from make left join makeserial ");
-                    sql.Append("on ms_makecode=ma_code left join makecraftdetail on mcd_macode=ma_code left join stepProduct ");
+                    sql.Append("'" + iBarcode + "','" + Remain + "',sysdate,'" + iUserName + "',ma_linecode,ma_wccode,'" + stepCode + "',sp_id,mcd_mccode from make left join makeserial ");
+                    sql.Append("on ms_makecode=ma_code left join makecraftdetail on mcd_macode=ma_code and mcd_stepcode='" + stepCode + "' left join stepProduct ");
                     sql.Append("on sp_mothercode=ma_prodcode and  sp_stepcode=ms_nextstepcode where ms_sncode='" + iSnCode + "' and sp_id='"+iSonID+"'");
                     dh.ExecuteSql(sql.ToString(), "insert");
                     if (UpdateMakeMessage(iSnCode,iMakeCode, iSourceCode, iUserName, "上料成功", out oErrorMessage))
@@ -1165,10 +1165,10 @@ namespace MES接口
                 {
                     sql.Clear();
                     sql.Append("insert into Craftmaterial (cm_id ,cm_makecode,cm_maid,cm_maprodcode, cm_soncode, cm_mscode, cm_sncode, cm_stepcode, cm_stepname,");
-                    sql.Append("cm_craftcode,cm_craftname,cm_barcode,cm_inqty,cm_indate,cm_inman,cm_linecode,cm_wccode,cm_sourcecode,cm_spid)");
+                    sql.Append("cm_craftcode,cm_craftname,cm_barcode,cm_inqty,cm_indate,cm_inman,cm_linecode,cm_wccode,cm_sourcecode,cm_spid,cm_mccode)");
                     sql.Append("select Craftmaterial_seq.nextval, ma_code, ma_id, ma_prodcode, sp_soncode,ms_code,ms_sncode,mcd_stepcode,");
                     sql.Append("mcd_stepname,ma_craftcode,ma_craftname,'" + iBarcode + "',1,sysdate,'" + iUserName + "',ma_linecode,ma_wccode,");
-                    sql.Append("'" + iSourceCode + "','"+iSonID+"' from make left join makecraftdetail on mcd_macode=ma_code  left join stepproduct on sp_stepcode=mcd_stepcode ");
+                    sql.Append("'" + iSourceCode + "','"+iSonID+"',mcd_mccode from make left join makecraftdetail on mcd_macode=ma_code  left join stepproduct on sp_stepcode=mcd_stepcode ");
                     sql.Append("and sp_craftcode=ma_craftcode and sp_mothercode = ma_prodcode left join makeserial on ms_makecode=ma_code ");
                     sql.Append("where ma_code='" + iMakeCode + "'and sp_id=" + iSonID + " and mcd_stepcode = '"+stepCode+"' and ms_sncode='"+iSnCode+"'");
                     dh.ExecuteSql(sql.ToString(), "insert");

@@ -295,7 +295,7 @@ namespace MES接口
                         }
                         else 
                         {
-                            dh.UpdateByCondition("makeserial", "ms_checkno=(select checkno from make where ma_code='"+iMakeCode+"')", "ms_makecode='"+iMakeCode+"'");
+                            dh.UpdateByCondition("makeserial", "ms_checkno=(select ma_checkno from make where ma_code='"+iMakeCode+"')", "ms_makecode='"+iMakeCode+"'");
                             dh.UpdateByCondition("make", "ma_nowcheckqty= ma_nowcheckqty+1 ", "ma_code='" + iMakeCode + "'");
 
                         }

@@ -209,6 +209,7 @@ namespace MES接口
             string[] fields = GetField(Fields);
             SQL.Append(" select * from (select RowNum RN, A.* from (select ");
             SQL.Append(AddField(captions));
+            if (condition.Length == 0) condition = new string[] { "" };
             if (condition.Length != 0)
             {
                 if (condition[0].Trim() != "")

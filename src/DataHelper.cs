@@ -182,10 +182,19 @@ namespace MES接口
         {
             for (int i = 0; i < DataTable.Rows.Count; i++)
             {
+                StringBuilder fields = new StringBuilder();
+                StringBuilder values = new StringBuilder();
+                command = new OracleCommand();
+                command.Connection = connection;
                 for (int j = 0; j < DataTable.Columns.Count; j++)
                 {
-
+                    fields.Append(DataTable.Columns[j].ColumnName + ",");
+                    values.Append(":" + DataTable.Columns[j].ColumnName + ",");
+                    command.Parameters.Add(new OracleParameter(DataTable.Columns[j].ColumnName, OracleDbType.Varchar2, DataTable.Rows[i][j], ParameterDirection.Input));
                 }
+                command.CommandText = "insert into " + TableName + " (" + fields.ToString().TrimEnd(',') + ") values (" + values.ToString().TrimEnd(',') + ")";
+                command.ExecuteNonQuery();
+                command.Dispose();
             }
         }
 
@@ -379,6 +388,7 @@ namespace MES接口
             param.Remove(param.Length - 1, 1);
             param.Append(" where " + PrimaryKey + "=:" + PrimaryKey);
             command = new OracleCommand(param.ToString(), connection);
+            command.BindByName = true;
             OracleDataAdapter da = new OracleDataAdapter(command);
             command.ArrayBindCount = DataTable.Rows.Count;
             OracleDbType DbType = OracleDbType.Varchar2;
@@ -844,9 +854,10 @@ namespace MES接口
         /// </summary>
         /// <param name="ProcedureName">存储过程名</param>
         /// <param name="param">参数  param[0]参数名数组 param[1]值数组</param>
-        public void CallProcedure(string ProcedureName, params string[] param)
+        public void CallProcedure(string ProcedureName, params string[][] param)
         {
-            command.CommandText = "Execute " + ProcedureName;
+            command = new OracleCommand(ProcedureName, connection);
+            command.CommandType = CommandType.StoredProcedure;
             if (param[0].Length > 0)
             {
                 command.ArrayBindCount = param[1].Length;

@@ -100,15 +100,24 @@ namespace MES接口.Tests
             Assert.Equal("3", Db.Value("select count(1) from makeprocess where mp_sncode='UM-1'"));
         }
 
+        /// <summary>Line p whose step pA takes input, serial p-1 at it, the config BatchNumber and stock rows "id, baseqty, remain" at pA.</summary>
+        static void InputStep(string p, string batchNumber, params string[] stock)
+        {
+            int craft = Db.Line(p);
+            Db.Serial(p, p + "-1", "A");
+            Db.Run("delete from configs where code='BatchNumber'", "insert into configs values ('BatchNumber', 'MESSetting', '" + batchNumber + "')",
+                "update craftdetail set cd_ifinput=-1 where cd_crid=" + craft + " and cd_stepcode='" + p + "A'");
+            foreach (string row in stock)
+            {
+                Db.Run("insert into makesourcestock (mss_id, mss_baseqty, mss_remain, mss_useqty, mss_makecode, mss_stepcode, mss_linecode, mss_prodcode) values ("
+                    + row + ", 0, '" + p + "M', '" + p + "A', '" + p + "L', 'R1')");
+            }
+        }
+
         [Fact]
         public void UpdateMakeMessage_at_an_input_step_checks_the_stations_stock_when_BatchNumber_is_set()
         {
-            int craft = Db.Line("UB");
-            Db.Serial("UB", "UB-1", "A");
-            Db.Run("delete from configs where code='BatchNumber'",
-                "insert into configs values ('BatchNumber', 'MESSetting', '1')",
-                "update craftdetail set cd_ifinput=-1 where cd_crid=" + craft + " and cd_stepcode='UBA'",
-                "insert into makesourcestock (mss_id, mss_makecode, mss_stepcode, mss_linecode, mss_prodcode, mss_baseqty, mss_remain) values (1, 'UBM', 'UBA', 'UBL', 'R1', 2, 1)");
+            InputStep("UB", "1", "1, 2, 1");
             string error;
             Assert.False(LogicHandler.UpdateMakeMessage("UB-1", "UBM", "UBS1", "UBE", "", out error));
             Assert.Equal("批次物料：UB-1，岗位备料不足", error);
@@ -122,14 +131,7 @@ namespace MES接口.Tests
         [Fact]
         public void UpdateMakeMessage_at_an_input_step_consumes_the_stock_in_order_when_BatchNumber_is_0()
         {
-            int craft = Db.Line("UC");
-            Db.Serial("UC", "UC-1", "A");
-            Db.Run("delete from configs where code='BatchNumber'",
-                "insert into configs values ('BatchNumber', 'MESSetting', '0')",
-                "update craftdetail set cd_ifinput=-1 where cd_crid=" + craft + " and cd_stepcode='UCA'",
-                "insert into makesourcestock (mss_id, mss_makecode, mss_stepcode, mss_linecode, mss_prodcode, mss_baseqty, mss_remain, mss_useqty) values (11, 'UCM', 'UCA', 'UCL', 'R1', 3, 2, 0)",
-                "insert into makesourcestock (mss_id, mss_makecode, mss_stepcode, mss_linecode, mss_prodcode, mss_baseqty, mss_remain, mss_useqty) values (12, 'UCM', 'UCA', 'UCL', 'R1', 3, 5, 0)",
-                "insert into makesourcestock (mss_id, mss_makecode, mss_stepcode, mss_linecode, mss_prodcode, mss_baseqty, mss_remain, mss_useqty) values (13, 'UCM', 'UCA', 'UCL', 'R1', 3, 5, 0)");
+            InputStep("UC", "0", "11, 3, 2", "12, 3, 5", "13, 3, 5");
             string error;
             Assert.True(LogicHandler.UpdateMakeMessage("UC-1", "UCM", "UCS1", "UCE", "", out error));
             Assert.Equal("0/2,4/0,5/0", Db.Value("select wm_concat(mss_remain||'/'||mss_useqty) from (select * from makesourcestock where mss_makecode='UCM' order by mss_id) t"));

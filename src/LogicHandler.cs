@@ -431,7 +431,7 @@ namespace MES接口
                     else 
                     {
                         temp = dh.getFieldsDataByCondition("MakeIMEIList", new string[] { "mil_id","mil_mac", "mil_bt", "mil_meid", "mil_netcode", "mil_psn",
-                                        "mil_imei1","mil_imei2","mil_imei3","mil_othcode1","mil_othcode2","mil_othcode3" }, "mil_sncode is null and mil_makecode is null order by mil_sncode");
+                                        "mil_imei1","mil_imei2","mil_imei3","mil_othcode1","mil_othcode2","mil_othcode3" }, "mil_sncode is null and mil_makecode is null");
                         if (temp.Rows.Count > 0)
                         {
                             ms_id = temp.Rows[0]["mil_id"].ToString();
@@ -537,7 +537,7 @@ namespace MES接口
                     else
                     {
                         temp = dh.getFieldsDataByCondition("MakeIMEIList", new string[] { "mil_id", "mil_mac", "mil_bt", "mil_meid", "mil_netcode", "mil_psn",
-                                        "mil_imei1","mil_imei2","mil_imei3","mil_othcode1","mil_othcode2","mil_othcode3" }, "mil_sncode is null and mil_makecode is null and mil_netcode like '%" + iNetCode + "%' and mil_imei1 like '%" + iIMEI1 + "%' order by mil_sncode ");
+                                        "mil_imei1","mil_imei2","mil_imei3","mil_othcode1","mil_othcode2","mil_othcode3" }, "mil_sncode is null and mil_makecode is null and mil_netcode like '%" + iNetCode + "%' and mil_imei1 like '%" + iIMEI1 + "%' ");
                         if (temp.Rows.Count > 0)
                         {
                             ms_id = temp.Rows[0]["mil_id"].ToString();

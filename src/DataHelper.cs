@@ -180,21 +180,23 @@ namespace MES接口
 
         public void InsertDataTable(DataTable DataTable, string TableName)
         {
+            string[] fields = new string[DataTable.Columns.Count];
+            object[][] values = new object[fields.Length][];
+            for (int j = 0; j < fields.Length; j++)
+            {
+                fields[j] = DataTable.Columns[j].ColumnName;
+                values[j] = new object[DataTable.Rows.Count];
+            }
             for (int i = 0; i < DataTable.Rows.Count; i++)
             {
-                StringBuilder fields = new StringBuilder();
-                StringBuilder values = new StringBuilder();
-                command = new OracleCommand();
-                command.Connection = connection;
                 for (int j = 0; j < DataTable.Columns.Count; j++)
                 {
-                    fields.Append(DataTable.Columns[j].ColumnName + ",");
-                    values.Append(":" + DataTable.Columns[j].ColumnName + ",");
-                    command.Parameters.Add(new OracleParameter(DataTable.Columns[j].ColumnName, OracleDbType.Varchar2, DataTable.Rows[i][j], ParameterDirection.Input));
+                    values[j][i] = DataTable.Rows[i][j];
                 }
-                command.CommandText = "insert into " + TableName + " (" + fields.ToString().TrimEnd(',') + ") values (" + values.ToString().TrimEnd(',') + ")";
-                command.ExecuteNonQuery();
-                command.Dispose();
+            }
+            if (DataTable.Rows.Count > 0)
+            {
+                BatchInsertDataTable("insert into " + TableName + " (" + string.Join(",", fields) + ") values (:" + string.Join(",:", fields) + ")", fields, values);
             }
         }
 

@@ -9,7 +9,7 @@ using System.Data.Common;
 using Oracle.ManagedDataAccess.Client;
 namespace MES接口
 {
-    public class DataHelper
+    public class DataHelper : IDisposable
     {
         public static string DBConnectionString;    //用于服务器数据切换的全局变量
         private string ConnectionStrings = ConfigurationManager.ConnectionStrings["MES"].ConnectionString;
@@ -34,7 +34,15 @@ namespace MES接口
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
+        }
+        /// <summary>
+        /// 关闭数据库连接
+        /// </summary>
+        public void Dispose()
+        {
+            connection.Dispose();
         }
         #region 获取表的字段类型
         /// <summary>
@@ -61,7 +69,7 @@ namespace MES接口
         /// <param name="Field">字段名</param>
         /// <param name="Condition">查询条件</param>
         /// <returns>要查询的数值 例如：where 1=2  返回""  where 1=1  返回第一条数据要查的字段值</returns>
-        public Object getFieldDataByCondition(string TableName, string Field, string Condition)
+        public Object getFieldDataByCondition(string TableName, string Field, string Condition, params object[] Parameters)
         {
             DataTable myDataTable = new DataTable();
 
@@ -69,6 +77,7 @@ namespace MES接口
 
             Console.WriteLine(SQL);
             command = new OracleCommand(SQL, connection);
+            AddParameters(Parameters);
             OracleDataAdapter da = new OracleDataAdapter();
             da.SelectCommand = command;
             da.Fill(myDataTable);
@@ -120,7 +129,7 @@ namespace MES接口
         /// <param name="TableName">数据库名</param>
         /// <param name="Condition">查找条件</param>
         /// <returns></returns>
-        public int getRowCount(string TableName, string Condition)
+        public int getRowCount(string TableName, string Condition, params object[] Parameters)
         {
             DataTable myDataTable = new DataTable();
 
@@ -128,6 +137,7 @@ namespace MES接口
 
             Console.WriteLine(SQL);
             command = new OracleCommand(SQL, connection);
+            AddParameters(Parameters);
             OracleDataAdapter da = new OracleDataAdapter(command);
             da.Fill(myDataTable);
             int count = int.Parse(myDataTable.Rows[0][0].ToString());
@@ -162,7 +172,7 @@ namespace MES接口
         /// <param name="Fields">字段名</param>
         /// <param name="Condition">查找条件，查找时带上top 1</param>
         /// <returns></returns>
-        public DataTable getFieldsDataByCondition(string TableName, string[] Fields, string Condition)
+        public DataTable getFieldsDataByCondition(string TableName, string[] Fields, string Condition, params object[] Parameters)
         {
             DataTable myDataTable = new DataTable();
 
@@ -172,6 +182,7 @@ namespace MES接口
             SQL += " from " + TableName + " where " + Condition + " and rownum=1";
             Console.WriteLine(SQL);
             command = new OracleCommand(SQL, connection);
+            AddParameters(Parameters);
             OracleDataAdapter da = new OracleDataAdapter(command);
             da.Fill(myDataTable);
             return myDataTable;
@@ -261,7 +272,7 @@ namespace MES接口
         /// <param name="Fields">字段名</param>
         /// <param name="Condition">查找条件</param>
         /// <returns></returns>
-        public DataTable getFieldsDatasByCondition(string TableName, string[] Fields, string Condition)
+        public DataTable getFieldsDatasByCondition(string TableName, string[] Fields, string Condition, params object[] Parameters)
         {
             DataTable myDataTable = new DataTable();
 
@@ -271,6 +282,7 @@ namespace MES接口
             SQL += " from " + TableName + " where " + Condition;
             Console.WriteLine(SQL);
             command = new OracleCommand(SQL, connection);
+            AddParameters(Parameters);
             OracleDataAdapter da = new OracleDataAdapter(command);
             da.Fill(myDataTable);
             return myDataTable;
@@ -329,7 +341,7 @@ namespace MES接口
             //删除Datatable不符合该表要求的多余列
             for (int i = DataTable.Columns.Count - 1; i >= 0; i--)
             {
-                if (!param.ToString().Contains(DataTable.Columns[i].ColumnName.ToUpper()))
+                if (!(param.ToString() + "#").Contains("#" + DataTable.Columns[i].ColumnName.ToUpper() + "#"))
                 {
                     DataTable.Columns.RemoveAt(i);
                 }
@@ -583,10 +595,11 @@ namespace MES接口
         /// <param name="TableName">表名</param>
         /// <param name="Condition">条件</param>
         /// <returns></returns>
-        public bool CheckExist(string TableName, string Condition)
+        public bool CheckExist(string TableName, string Condition, params object[] Parameters)
         {
             string sql = "select count(1) from " + TableName + " where " + Condition;
             command = new OracleCommand(sql, connection);
+            AddParameters(Parameters);
             OracleDataAdapter da = new OracleDataAdapter(command);
             DataTable dt = new DataTable();
             Console.WriteLine(sql);
@@ -686,7 +699,7 @@ namespace MES接口
         {
             DataTable myDataTable = new DataTable();
 
-            string SQL = "select distinct count('" + (Field ?? "").Replace("'", "''") + "') from " + TableName;
+            string SQL = "select count(distinct " + Field + ") from " + TableName;
             Console.WriteLine(SQL);
             OracleDataAdapter da = new OracleDataAdapter(new OracleCommand(SQL, connection));
             da.Fill(myDataTable);
@@ -839,11 +852,12 @@ namespace MES接口
             return result;
         }
         #region 根据条件批量修改字段
-        public void UpdateByCondition(string TableName, string update, string condition)
+        public void UpdateByCondition(string TableName, string update, string condition, params object[] Parameters)
         {
             string SQL = "update " + TableName + " set " + update + " where " + condition;
             Console.WriteLine(SQL);
             command = new OracleCommand(SQL, connection);
+            AddParameters(Parameters);
 
             command.ExecuteNonQuery();
             command.Dispose();
@@ -905,6 +919,20 @@ namespace MES接口
         #endregion
 
         #region UI/DB列表
+
+        #region 按位置绑定参数
+        /// <summary>
+        /// 按位置绑定条件中的参数
+        /// </summary>
+        /// <param name="Parameters">参数值，与SQL语句中变量的顺序一致</param>
+        private void AddParameters(object[] Parameters)
+        {
+            for (int i = 0; i < Parameters.Length; i++)
+            {
+                command.Parameters.Add(new OracleParameter("Param" + i, OracleDbType.Varchar2, Parameters[i], ParameterDirection.Input));
+            }
+        }
+        #endregion
 
         #region 拼接字段
         /// <summary>

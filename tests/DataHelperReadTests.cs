@@ -37,7 +37,7 @@ namespace MES接口.Tests
             Assert.Equal(2, dh.getRowCount("step", "st_rstepcode='R2'"));
             Assert.True(dh.CheckExist("step", "st_code='S1'"));
             Assert.False(dh.CheckExist("step", "st_code='S9'"));
-            Assert.Equal(3, dh.GetDistinctRowCount("step", "st_code"));
+            Assert.Equal(2, dh.GetDistinctRowCount("step", "st_rstepcode"));
             Assert.Equal(" a,b", LogicHandler.AddField(new[] { "a", "b" }));
         }
 

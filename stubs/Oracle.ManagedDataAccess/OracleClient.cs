@@ -51,6 +51,11 @@ namespace Oracle.ManagedDataAccess.Client
         {
             return new OracleTransaction(Connection.BeginTransaction());
         }
+
+        public void Dispose()
+        {
+            Connection.Dispose();
+        }
     }
 
     public sealed class OracleTransaction
@@ -139,7 +144,8 @@ namespace Oracle.ManagedDataAccess.Client
         {
         }
 
-        /// <summary>Runs the statement on MariaDB with the values of one array item; database errors become OracleException.</summary>
+        /// <summary>Runs the statement on MariaDB with the values of one array item, bound before the rewrites that may
+        /// repeat a placeholder; database errors become OracleException.</summary>
         internal T Run<T>(int item, Func<MySqlCommand, T> run)
         {
             string sql = CommandText;
@@ -147,7 +153,6 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 sql = "call " + sql + "(" + string.Join(",", Parameters.Items.ConvertAll(p => ":" + p.Name)) + ")";
             }
-            sql = SplitSetList(ListAgg.Replace(sql, "group_concat($1 order by $3 separator $2)"));
             MySqlCommand command = new MySqlCommand { Connection = Connection.Connection, Transaction = Transaction?.Transaction };
             StringBuilder text = new StringBuilder();
             char quote = '\0';
@@ -186,7 +191,7 @@ namespace Oracle.ManagedDataAccess.Client
                 }
                 text.Append(c);
             }
-            command.CommandText = text.ToString();
+            command.CommandText = SplitSetList(ListAgg.Replace(text.ToString(), "group_concat($1 order by $3 separator $2)"));
             try
             {
                 return run(command);

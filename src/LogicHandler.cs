@@ -17,6 +17,7 @@ namespace MES接口
         public LogicHandler()
         {
             #region MES系统定义各个模块采集调用标识(调用标识不能重复)
+            if (Caller_Field.Count > 0) return;
             Caller_Field.Add("Make!PackageCollection", "");//包装采集
             Caller_Field.Add("SMT!SMTFeeding", "");//SMT上料采集
             Caller_Field.Add("SMT!MaterialsWaring", "");//SMT物料报警
@@ -110,7 +111,7 @@ namespace MES接口
             }
             else
             {
-                NextStepCode = dh.getFieldDataByCondition("makeserial", "ms_nextstepcode", "ms_sncode='" + SNCode + "' or ms_psn='" + SNCode + "' and ms_makecode='" + MakeCode + "'").ToString();
+                NextStepCode = dh.getFieldDataByCondition("makeserial", "ms_nextstepcode", "(ms_sncode=:SnCode or ms_psn=:Psn) and ms_makecode=:MakeCode", SNCode, SNCode, MakeCode).ToString();
                 if (NextStepCode != "")
                 {
 
@@ -122,11 +123,11 @@ namespace MES接口
                         {
                             sql.Clear();
                             sql.Append("select count(0) count from makeserial left join make on ma_code=ms_makecode left join craft on cr_code=ma_craftcode ");
-                            sql.Append("left join craftdetail on cd_crid=cr_id where ms_sncode='" + SNCode
-                                + "' and cd_stepcode='"
-                                + CheckStep + "' and "
+                            sql.Append("left join craftdetail on cd_crid=cr_id where ms_sncode=:SnCode"
+                                + " and cd_stepcode=:StepCode"
+                                + " and "
                                 + Caller_Field[Caller] + " <> 0");
-                            if ((dh.ExecuteSql(sql.ToString(), "select") as DataTable).Rows[0][0].ToString() != "0")
+                            if ((dh.ExecuteSql(sql.ToString(), "select", SNCode, CheckStep) as DataTable).Rows[0][0].ToString() != "0")
                             {
                                 return true;
                             }
@@ -210,7 +211,7 @@ namespace MES接口
         /// <returns></returns>
         private static bool CheckMakeStatus(string iSncode)
         {
-            if (dh.getFieldDataByCondition("makeserial left join make on ms_makecode=ma_code", "ma_statuscode", "ms_sncode='" + iSncode + "'").ToString() == "STARTED")
+            if (dh.getFieldDataByCondition("makeserial left join make on ms_makecode=ma_code", "ma_statuscode", "ms_sncode=:SnCode", iSncode).ToString() == "STARTED")
             {
                 return true;
             }
@@ -229,18 +230,18 @@ namespace MES接口
         public static bool CheckIfFirstMakeSerial(string iSncode, string iMakecode, string iSourceCode)
         {
             string FirstStep = GetStepCodeBySource(iSourceCode);
-            DataTable TempDt = (DataTable)dh.ExecuteSql("select  min(mcd_detno) detno from makecraftdetail where mcd_macode='"+iMakecode+"'", "select");
+            DataTable TempDt = (DataTable)dh.ExecuteSql("select  min(mcd_detno) detno from makecraftdetail where mcd_macode=:MakeCode", "select", iMakecode);
             string FirstMakeCraftDetNo=TempDt.Rows[0]["detno"].ToString();
-            if (dh.getRowCount("makecraftdetail", "mcd_stepcode='" + FirstStep + "' and mcd_macode='" + iMakecode + "' and mcd_detno ='"+ FirstMakeCraftDetNo+"'") > 0)
+            if (dh.getRowCount("makecraftdetail", "mcd_stepcode=:StepCode and mcd_macode=:MakeCode and mcd_detno =:DetNo", FirstStep, iMakecode, FirstMakeCraftDetNo) > 0)
             {
-                if (!dh.CheckExist("MakeSerial", "ms_sncode='" + iSncode + "' and ms_makecode='" + iMakecode + "'"))
+                if (!dh.CheckExist("MakeSerial", "ms_sncode=:SnCode and ms_makecode=:MakeCode", iSncode, iMakecode))
                 {
                     sql.Clear();
                     sql.Append("Insert into MakeSerial (ms_id, ms_code, ms_sncode ,ms_prodcode, ms_indate,");
                     sql.Append("ms_wccode,ms_craftcode,ms_craftname,ms_nextstepcode,ms_status,ms_makecode) select MAKESERIAL_SEQ.NEXTVAL,");
-                    sql.Append("'" + iSncode + "','" + iSncode + "',ma_prodcode,sysdate,ma_wccode,ma_craftcode,ma_craftname,'" + FirstStep + "',0,ma_code ");
-                    sql.Append("from make left join makecraftdetail on ma_code =mcd_macode and mcd_stepcode='" + FirstStep + "' where ma_code='" + iMakecode + "'");                    
-                    dh.ExecuteSql(sql.ToString(), "insert");
+                    sql.Append(":Code,:SnCode,ma_prodcode,sysdate,ma_wccode,ma_craftcode,ma_craftname,:NextStep,0,ma_code ");
+                    sql.Append("from make left join makecraftdetail on ma_code =mcd_macode and mcd_stepcode=:StepCode where ma_code=:MakeCode");                    
+                    dh.ExecuteSql(sql.ToString(), "insert", iSncode, iSncode, FirstStep, FirstStep, iMakecode);
                 }
                 return true;
             }
@@ -263,10 +264,10 @@ namespace MES接口
         {
             oErrorMessage = "";
 
-            string CheckStepIf = dh.getFieldDataByCondition("craft left join  craftdetail on cd_crid=cr_id", "cd_ifoqc", "cr_code='"+iCraftCode+"' and cd_stepcode='"+iStepCode+"'").ToString();
+            string CheckStepIf = dh.getFieldDataByCondition("craft left join  craftdetail on cd_crid=cr_id", "cd_ifoqc", "cr_code=:CraftCode and cd_stepcode=:StepCode", iCraftCode, iStepCode).ToString();
             if (CheckStepIf != "0" && CheckStepIf != "")
             {
-                DataTable BatchCheckCount = dh.getFieldsDataByCondition("make left join product on ma_prodcode=pr_code", new string[] { "ma_nowcheckqty", "pr_qcbatchqty" }, "ma_code='" + iMakeCode + "'");
+                DataTable BatchCheckCount = dh.getFieldsDataByCondition("make left join product on ma_prodcode=pr_code", new string[] { "ma_nowcheckqty", "pr_qcbatchqty" }, "ma_code=:MakeCode", iMakeCode);
                 if (BatchCheckCount.Rows.Count > 0)
                 {
                     string ma_nowCheckQty = BatchCheckCount.Rows[0]["ma_nowcheckqty"].ToString();
@@ -275,28 +276,28 @@ namespace MES接口
                     if (int.Parse(ma_nowCheckQty == "" ? "0" : ma_nowCheckQty) >= int.Parse(pr_qcBatchQty == "" ? "0" : pr_qcBatchQty))
                     {
                         string OQCBatch_ID = dh.GetSEQ("OQCBatch_SEQ");
-                        string OQCBatch_No=dh.GetSerialNumberByCaller("Make!CheckQC");
+                        string OQCBatch_No=dh.getFieldDataByCondition("make", "ma_checkno", "ma_code=:MakeCode", iMakeCode).ToString();
                         sql.Clear();
                         sql.Append("insert into OQCBatch  (ob_id, ob_checkno,ob_source,ob_indate,ob_checkman,ob_batchqty,ob_status)");
-                        sql.Append(" values('"+OQCBatch_ID+"','"+OQCBatch_No+"', '工序',sysdate, '"+iUserName+"','"+ma_nowCheckQty+"','UNCHECK')");
-                        dh.ExecuteSql(sql.ToString(), "insert");
+                        sql.Append(" values(:ID,:CheckNo, '工序',sysdate, :UserName,:BatchQty,'UNCHECK')");
+                        dh.ExecuteSql(sql.ToString(), "insert", OQCBatch_ID, OQCBatch_No, iUserName, ma_nowCheckQty);
                         sql.Clear();
                         sql.Append("insert into OQCBatchDetail (obd_id,obd_obid,obd_sncode,obd_outboxcode,obd_makecode,obd_checkno,obd_builddate) select ");
-                        sql.Append("OQCBatchDetail_SEQ.nextval,'"+OQCBatch_ID+"',ms_sncode,ms_outboxcode,ms_makecode,ms_checkno,sysdate from makeserial where ms_checkno='"+OQCBatch_No+"'");
-                        dh.ExecuteSql(sql.ToString(),"insert");
-                        dh.UpdateByCondition("make","ma_checkno='"+OQCBatch_No+"',ma_nowcheckqty=0","ma_code='"+iMakeCode+"'");
+                        sql.Append("OQCBatchDetail_SEQ.nextval,:ID,ms_sncode,ms_outboxcode,ms_makecode,ms_checkno,sysdate from makeserial where ms_checkno=:CheckNo");
+                        dh.ExecuteSql(sql.ToString(),"insert", OQCBatch_ID, OQCBatch_No);
+                        dh.UpdateByCondition("make","ma_checkno=:CheckNo,ma_nowcheckqty=0","ma_code=:MakeCode", dh.GetSerialNumberByCaller("Make!CheckQC"), iMakeCode);
                     }
                     else
                     {
-                        if (dh.getFieldDataByCondition("make", "ma_checkno", "ma_code='" + iMakeCode + "'").ToString() == "")
+                        if (dh.getFieldDataByCondition("make", "ma_checkno", "ma_code=:MakeCode", iMakeCode).ToString() == "")
                         {
                             string CheckCode=dh.GetSerialNumberByCaller("Make!CheckQC");
-                            dh.UpdateByCondition("make", "ma_checkno='"+CheckCode+"',ma_nowcheckqty=0", "ma_code='" + iMakeCode + "'");
+                            dh.UpdateByCondition("make", "ma_checkno=:CheckNo,ma_nowcheckqty=0", "ma_code=:MakeCode", CheckCode, iMakeCode);
                         }
                         else 
                         {
-                            dh.UpdateByCondition("makeserial", "ms_checkno=(select ma_checkno from make where ma_code='"+iMakeCode+"')", "ms_makecode='"+iMakeCode+"'");
-                            dh.UpdateByCondition("make", "ma_nowcheckqty= ma_nowcheckqty+1 ", "ma_code='" + iMakeCode + "'");
+                            dh.UpdateByCondition("makeserial", "ms_checkno=(select ma_checkno from make where ma_code=:MakeCode)", "ms_makecode=:MsMakeCode and ms_checkno is null", iMakeCode, iMakeCode);
+                            dh.UpdateByCondition("make", "ma_nowcheckqty= ma_nowcheckqty+1 ", "ma_code=:MakeCode", iMakeCode);
 
                         }
                     }
@@ -354,7 +355,7 @@ namespace MES接口
             if (TempTable.Rows.Count > 0)
             {
                 TempTable = dh.getFieldsDatasByCondition("cs$empgroup left join cs$userresource on ur_groupcode=eg_groupcode left join source on ur_resourcecode=sc_code"
-                    , new string[] { "ur_resourcecode" }, "eg_emcode = '" + iUserCode + "' and sc_statuscode='AUDITED'");
+                    , new string[] { "ur_resourcecode" }, "eg_emcode = :UserCode and sc_statuscode='AUDITED'", iUserCode);
                 if (TempTable.Rows.Count > 0)
                 {
                     for (int i = 0; i < TempTable.Rows.Count; i++)
@@ -401,7 +402,7 @@ namespace MES接口
             oCode3 = "";
             oErrorMessage = "";
             DataTable temp = dh.getFieldsDataByCondition("MakeSerial", new string[] { "ms_id", "ms_mac", "ms_bt", "ms_othcode1", "ms_othcode2", "ms_othcode3" },
-                "ms_sncode='" + iSnCode + "' and ms_makecode='" + iMakeCode + "'");
+                "ms_sncode=:SnCode and ms_makecode=:MakeCode", iSnCode, iMakeCode);
             if (temp.Rows.Count > 0)
             {
                 if (temp.Rows[0]["ms_mac"].ToString() != "")
@@ -417,7 +418,7 @@ namespace MES接口
                 else
                 {
                     temp = dh.getFieldsDataByCondition("MakeIMEIList", new string[] { "mil_id","mil_mac", "mil_bt", "mil_meid", "mil_netcode", "mil_psn",
-                                        "mil_imei1","mil_imei2","mil_imei3","mil_othcode1","mil_othcode2","mil_othcode3" }, "mil_sncode='" + iSnCode + "' and mil_makecode='" + iMakeCode + "'");
+                                        "mil_imei1","mil_imei2","mil_imei3","mil_othcode1","mil_othcode2","mil_othcode3" }, "mil_sncode=:SnCode and mil_makecode=:MakeCode", iSnCode, iMakeCode);
                     if (temp.Rows.Count > 0)
                     {
                         ms_id = temp.Rows[0]["mil_id"].ToString();
@@ -440,7 +441,7 @@ namespace MES接口
                             oCode1 = temp.Rows[0]["mil_othcode1"].ToString();
                             oCode2 = temp.Rows[0]["mil_othcode2"].ToString();
                             oCode3 = temp.Rows[0]["mil_othcode3"].ToString();
-                            dh.UpdateByCondition("MakeIMEIList", "mil_sncode='" + iSnCode + "',mil_makecode='" + iMakeCode + "',mil_status='已使用'", "mil_id=" + ms_id);                            
+                            dh.UpdateByCondition("MakeIMEIList", "mil_sncode=:SnCode,mil_makecode=:MakeCode,mil_status='已使用'", "mil_id=:ID", iSnCode, iMakeCode, ms_id);                            
                             return true;
                         }
                         else
@@ -494,7 +495,7 @@ namespace MES接口
             oErrorMessage = "";
             DataTable temp = dh.getFieldsDataByCondition("MakeSerial", new string[] { "ms_id", "ms_mac", "ms_bt", "ms_meid", "ms_netcode", "ms_psn",
                                         "ms_imei1","ms_imei2","ms_imei3","ms_othcode1","ms_othcode2","ms_othcode3" },
-                "ms_sncode='" + iSnCode + "' and ms_makecode='" + iMakeCode + "' and ms_netcode like '%"+iNetCode+"%' and ms_imei1 like '%"+iIMEI1+"%'");
+                "ms_sncode=:SnCode and ms_makecode=:MakeCode and ms_netcode like '%'||:NetCode||'%' and ms_imei1 like '%'||:IMEI1||'%'", iSnCode, iMakeCode, iNetCode, iIMEI1);
             if (temp.Rows.Count > 0)
             {
                 if (temp.Rows[0]["ms_mac"].ToString() != "")
@@ -517,7 +518,7 @@ namespace MES接口
                 {
                     temp = dh.getFieldsDataByCondition("MakeIMEIList", new string[] { "mil_id", "mil_mac", "mil_bt", "mil_meid", "mil_netcode", "mil_psn",
                                         "mil_imei1","mil_imei2","mil_imei3","mil_othcode1","mil_othcode2","mil_othcode3" },
-                        "mil_sncode='" + iSnCode + "' and mil_makecode='" + iMakeCode + "'  and mil_netcode like '%" + iNetCode + "%' and mil_imei1 like '%" + iIMEI1 + "%'");
+                        "mil_sncode=:SnCode and mil_makecode=:MakeCode  and mil_netcode like '%'||:NetCode||'%' and mil_imei1 like '%'||:IMEI1||'%'", iSnCode, iMakeCode, iNetCode, iIMEI1);
                     if (temp.Rows.Count > 0)
                     {
                         ms_id = temp.Rows[0]["mil_id"].ToString();
@@ -537,7 +538,7 @@ namespace MES接口
                     else
                     {
                         temp = dh.getFieldsDataByCondition("MakeIMEIList", new string[] { "mil_id", "mil_mac", "mil_bt", "mil_meid", "mil_netcode", "mil_psn",
-                                        "mil_imei1","mil_imei2","mil_imei3","mil_othcode1","mil_othcode2","mil_othcode3" }, "mil_sncode is null and mil_makecode is null and mil_netcode like '%" + iNetCode + "%' and mil_imei1 like '%" + iIMEI1 + "%' ");
+                                        "mil_imei1","mil_imei2","mil_imei3","mil_othcode1","mil_othcode2","mil_othcode3" }, "mil_sncode is null and mil_makecode is null and mil_netcode like '%'||:NetCode||'%' and mil_imei1 like '%'||:IMEI1||'%' ", iNetCode, iIMEI1);
                         if (temp.Rows.Count > 0)
                         {
                             ms_id = temp.Rows[0]["mil_id"].ToString();
@@ -552,7 +553,7 @@ namespace MES接口
                             oCode1 = temp.Rows[0]["mil_othcode1"].ToString();
                             oCode2 = temp.Rows[0]["mil_othcode2"].ToString();
                             oCode3 = temp.Rows[0]["mil_othcode3"].ToString();
-                            dh.UpdateByCondition("MakeIMEIList", "mil_sncode='"+iSnCode+"',mil_makecode='"+iMakeCode+"',mil_status='已使用'","mil_id="+ms_id);                            
+                            dh.UpdateByCondition("MakeIMEIList", "mil_sncode=:SnCode,mil_makecode=:MakeCode,mil_status='已使用'","mil_id=:ID", iSnCode, iMakeCode, ms_id);                            
                             
 
                             return true;
@@ -582,7 +583,7 @@ namespace MES接口
         {
             oMakeCode = "";
             oErrorMessage = "";
-            oMakeCode = dh.getFieldDataByCondition("MakeSerial", "ms_makecode", "ms_sncode='" + iSnCode + "' and ms_indate in (select max(ms_indate) from makeserial where ms_sncode='" + iSnCode + "')").ToString();
+            oMakeCode = dh.getFieldDataByCondition("MakeSerial", "ms_makecode", "ms_sncode=:SnCode and ms_indate in (select max(ms_indate) from makeserial where ms_sncode=:MaxSnCode)", iSnCode, iSnCode).ToString();
             if (oMakeCode != "")
             {
                 return true;
@@ -616,8 +617,8 @@ namespace MES接口
             {
                 if (iSnCode != "")
                 {
-                    sql = "select  ms_checkno  from makeserial where ms_sncode='" + iSnCode + "' or ms_psn='" + iSnCode + "'";
-                    temp = (DataTable)dh.ExecuteSql(sql, "select");
+                    sql = "select  ms_checkno  from makeserial where ms_sncode=:SnCode or ms_psn=:Psn";
+                    temp = (DataTable)dh.ExecuteSql(sql, "select", iSnCode, iSnCode);
                     if (temp.Rows.Count == 0)
                     {
                         oErrorMessage = "序列号不存在";
@@ -636,8 +637,8 @@ namespace MES接口
                 }
                 else if (iOutBoxCode != "")
                 {
-                    sql = "select ms_checkno from MES_PACKAGE_VIEW left join makeserial on v_barcode=ms_sncode where  v_outboxcode='" + iOutBoxCode + "' ";
-                    temp = (DataTable)dh.ExecuteSql(sql, "select");
+                    sql = "select ms_checkno from MES_PACKAGE_VIEW left join makeserial on v_barcode=ms_sncode where  v_outboxcode=:OutBoxCode ";
+                    temp = (DataTable)dh.ExecuteSql(sql, "select", iOutBoxCode);
                     if (temp.Rows.Count == 0)
                     {
                         oErrorMessage = "该箱号不存在";
@@ -702,7 +703,7 @@ namespace MES接口
             GetMakeInfo(iSnCode, out MakeCode, out oErrorMessage);
             DataTable temp = dh.getFieldsDataByCondition("MakeSerial", new string[] { "ms_id", "ms_mac", "ms_bt", "ms_meid", "ms_netcode", "ms_psn",
                                         "ms_imei1","ms_imei2","ms_imei3","ms_othcode1","ms_othcode2","ms_othcode3" },
-                "ms_sncode='" + iSnCode + "' and ms_makecode='" + MakeCode + "' ");
+                "ms_sncode=:SnCode and ms_makecode=:MakeCode ", iSnCode, MakeCode);
             if (temp.Rows.Count > 0)
             {
                 oMac = temp.Rows[0]["ms_mac"].ToString();
@@ -741,17 +742,17 @@ namespace MES接口
                 case "OQCSENDCHECK"://送检
                     sql.Clear();
                     sql.Append("select count(1) ob_batchqty,obd_outboxcode,obd_makecode, obd_id from OQCBatchdetail ");
-                    sql.Append("where obd_checkno = '" + iCheckNo + "' group by  obd_outboxcode,obd_makecode,obd_id");
-                    Temp2 = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
-                    Temp1 = (DataTable)dh.ExecuteSql("select ob_id,ob_status,ob_prodcode,ob_batchqty,ob_source,ob_checkno from OQCBatch where ob_checkno='" + iCheckNo + "'", "select");
+                    sql.Append("where obd_checkno = :CheckNo group by  obd_outboxcode,obd_makecode,obd_id");
+                    Temp2 = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iCheckNo);
+                    Temp1 = (DataTable)dh.ExecuteSql("select ob_id,ob_status,ob_prodcode,ob_batchqty,ob_source,ob_checkno from OQCBatch where ob_checkno=:CheckNo", "select", iCheckNo);
                     if (Temp1.Rows.Count>0)
                     {
                         if (Temp1.Rows[0]["ob_source"].ToString() == "新增" && Temp1.Rows[0]["ob_status"].ToString() == "ENTERING")
                         {
                             sql.Clear();
                             sql.Append("select ob_id,ob_status,ob_prodcode,ob_batchqty,ob_source,ob_checkno,obd_outboxcode,obd_makecode,count(1) cn from OQCBatch left join ");
-                            sql.Append("OQCBatchdetail on obd_obid = ob_id  where ob_checkno ='" + iCheckNo + "' group by ob_id,ob_status,ob_prodcode,ob_batchqty,ob_source,ob_checkno,obd_outboxcode,obd_makecode");
-                            Temp1 = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
+                            sql.Append("OQCBatchdetail on obd_obid = ob_id  where ob_checkno =:CheckNo group by ob_id,ob_status,ob_prodcode,ob_batchqty,ob_source,ob_checkno,obd_outboxcode,obd_makecode");
+                            Temp1 = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iCheckNo);
                         }
                         else
                         {
@@ -768,8 +769,8 @@ namespace MES接口
                     sql.Clear();
                     sql.Append("select ob_prodcode,ob_id,ob_checkno,ob_projectcode, ob_batchqty,ob_source,");
                     sql.Append("ob_remark,ob_status,pr_id,pr_detail,pr_kind,pr_manutype,pr_qualmethod from OQCBatch left join product on ");
-                    sql.Append("pr_code=ob_prodcode where ob_checkno='" + iCheckNo + "'");
-                    Temp1 = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
+                    sql.Append("pr_code=ob_prodcode where ob_checkno=:CheckNo");
+                    Temp1 = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iCheckNo);
                     sql.Clear();
                     if (Temp1.Rows.Count > 0)
                     {
@@ -782,7 +783,7 @@ namespace MES接口
                                 if (Temp1.Rows[0]["pr_qualmethod"].ToString() == "")
                                 {
 
-                                    string TempCheckMethod = dh.getFieldDataByCondition("product left join productkind on pr_kind=pk_name", "pk_qualmethod", "pr_code='" + Temp1.Rows[0]["ob_prodcode"] + "'").ToString();
+                                    string TempCheckMethod = dh.getFieldDataByCondition("product left join productkind on pr_kind=pk_name", "pk_qualmethod", "pr_code=:ProdCode", Temp1.Rows[0]["ob_prodcode"]).ToString();
                                     Console.WriteLine(TempCheckMethod);
                                     if (TempCheckMethod == "")
                                     {
@@ -800,8 +801,8 @@ namespace MES接口
                                 }
                                 if (pr_qualmethod == "")
                                 {
-                                    pr_currentid = dh.getFieldDataByCondition("QUA_Project", "pr_id", "pr_code = '" + Temp1.Rows[0]["ob_prodcode"] + "'").ToString();
-                                    Temp2 = (DataTable)dh.ExecuteSql("select distinct ci_kind ,ci_id,0 oi_id , 0 oi_sampleqty   from QUA_ProjectDetail left join QUA_CheckItem on pd_ciid=ci_id where pd_prid='" + pr_currentid + "'", "select");
+                                    pr_currentid = dh.getFieldDataByCondition("QUA_Project", "pr_id", "pr_code = :ProdCode", Temp1.Rows[0]["ob_prodcode"]).ToString();
+                                    Temp2 = (DataTable)dh.ExecuteSql("select distinct ci_kind ,ci_id,0 oi_id , 0 oi_sampleqty   from QUA_ProjectDetail left join QUA_CheckItem on pd_ciid=ci_id where pd_prid=:PrID", "select", pr_currentid);
                                 }
                                 else
                                 {
@@ -810,15 +811,15 @@ namespace MES接口
                                     sql.Append("select nvl(ci_id,0) ci_id, nvl(max(oi_id),0)oi_id,max(ci_kind),max(oi_sampleqty) from ");
                                     sql.Append("QUA_PROJECT left join QUA_ProjectDetail on pd_prid=pr_id  left join QUA_CheckItem on ");
                                     sql.Append("pd_ciid=ci_id  left join OQCITEMS on oi_projectcode=pr_code and oi_checkkind=ci_kind ");
-                                    sql.Append("where oi_checkno='" + iCheckNo + "' and oi_projectcode='" + Temp1.Rows[0]["ob_projectcode"] + "' group by ci_Id ");
-                                    Temp2 = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
+                                    sql.Append("where oi_checkno=:CheckNo and oi_projectcode=:ProjectCode group by ci_Id ");
+                                    Temp2 = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iCheckNo, Temp1.Rows[0]["ob_projectcode"]);
                                 }
                             }
                             else
                             {
 
-                                pr_currentid = dh.getFieldDataByCondition("QUA_Project", "pr_id", "pr_code = '" + Temp1.Rows[0]["ob_prodcode"] + "'").ToString();
-                                Temp2 = (DataTable)dh.ExecuteSql("select distinct ci_kind ,ci_id,0 oi_id , 0 oi_sampleqty   from QUA_ProjectDetail left join QUA_CheckItem on pd_ciid=ci_id where pd_prid='" + pr_currentid + "'", "select");
+                                pr_currentid = dh.getFieldDataByCondition("QUA_Project", "pr_id", "pr_code = :ProdCode", Temp1.Rows[0]["ob_prodcode"]).ToString();
+                                Temp2 = (DataTable)dh.ExecuteSql("select distinct ci_kind ,ci_id,0 oi_id , 0 oi_sampleqty   from QUA_ProjectDetail left join QUA_CheckItem on pd_ciid=ci_id where pd_prid=:PrID", "select", pr_currentid);
                             }
 
 
@@ -837,8 +838,8 @@ namespace MES接口
                     sql.Clear();
                     sql.Append("select ob_checkno,ob_makecode,ob_prodcode,ob_batchqty,pr_detail,");
                     sql.Append("ob_remark,ob_makecode,ob_status,ob_projectcode from OQCBatch left join product on ");
-                    sql.Append("pr_code=ob_prodcode where ob_checkno='" + iCheckNo + "'");
-                    Temp1 = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
+                    sql.Append("pr_code=ob_prodcode where ob_checkno=:CheckNo");
+                    Temp1 = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iCheckNo);
                     if (Temp1.Rows[0]["ob_projectcode"].ToString() == "" || (Temp1.Rows[0]["ob_status"].ToString() != "UNCHECK" && Temp1.Rows[0]["ob_status"].ToString() != "CHECKING"))
                     {
                         oErrorMessage = "状态为未检验或者送检中并且有抽样计划的才能操作";
@@ -849,12 +850,12 @@ namespace MES接口
 
                     sql.Clear();
                     sql.Append("update OQCBATCH set (ob_ngqty,ob_okqty)=(select nvl(max(oi_ngqty), 0),max(oi_checkqty)-nvl(max(oi_ngqty) ");
-                    sql.Append(",0) from OQCItems where oi_checkno='" + iCheckNo + "') where ob_checkno='" + iCheckNo + "'");
-                    dh.ExecuteSql(sql.ToString(), "update");
+                    sql.Append(",0) from OQCItems where oi_checkno=:CheckNo) where ob_checkno=:ObCheckNo");
+                    dh.ExecuteSql(sql.ToString(), "update", iCheckNo, iCheckNo);
                     sql.Clear();
-                    sql.Append("select ob_id,ob_status,ob_prodcode,(select  max(oi_checkqty) oi_checkqty from OQCItems where oi_checkno='" + iCheckNo + "'),");
-                    sql.Append("ob_batchqty,ob_okqty,ob_ngqty,ob_maxngacceptqty,ob_source,ob_checkno,ob_result from OQCBatch where ob_checkno='" + iCheckNo + "'");
-                    Temp1 = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
+                    sql.Append("select ob_id,ob_status,ob_prodcode,(select  max(oi_checkqty) oi_checkqty from OQCItems where oi_checkno=:CheckNo),");
+                    sql.Append("ob_batchqty,ob_okqty,ob_ngqty,ob_maxngacceptqty,ob_source,ob_checkno,ob_result from OQCBatch where ob_checkno=:ObCheckNo");
+                    Temp1 = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iCheckNo, iCheckNo);
                     if (Temp1.Rows.Count == 0)
                     {
                         oErrorMessage = "该抽检批次不存在";
@@ -876,10 +877,10 @@ namespace MES接口
             sql.Append("insert into MakeProcess(mp_id,mp_makecode,mp_maid, mp_mscode,mp_sncode,mp_stepcode,mp_stepname,");
             sql.Append("mp_craftcode,mp_craftname,mp_kind,mp_result,mp_indate,mp_inman,mp_wccode,mp_linecode,mp_sourcecode) ");
             sql.Append("select MakeProcess_seq.nextval, ma_code,ma_id,ms_code,ms_sncode,mcd_stepcode,mcd_stepname,");
-            sql.Append("ma_craftcode,ma_craftname,ma_kind,'" + result + "',sysdate,'" + iUserName + "',ma_wccode,ma_linecode,''");
+            sql.Append("ma_craftcode,ma_craftname,ma_kind,:Result,sysdate,:UserName,ma_wccode,ma_linecode,''");
             sql.Append("from make left join makecraftdetail on mcd_macode=ma_code left join makeserial on ms_makecode=ma_code and ms_stepcode=mcd_stepcode ");
-            sql.Append("where ms_sncode='" + iSnCode + "' and ma_code='" + iMakeCode + "'");
-            dh.ExecuteSql(sql.ToString(), "insert");
+            sql.Append("where ms_sncode=:SnCode and ma_code=:MakeCode");
+            dh.ExecuteSql(sql.ToString(), "insert", result, iUserName, iSnCode, iMakeCode);
             sql.Clear();
         }
         /// <summary>
@@ -894,8 +895,8 @@ namespace MES接口
 
             sql.Clear();
             sql.Append("insert into messagelog (ml_id,ml_date,ml_man,ml_content,ml_result,ml_search,code) ");
-            sql.Append("values (messagelog_seq.nextval,sysdate,'" + inMan + "','" + Content + "','" + Result + "','" + Search + "','"+Code+"')");
-            dh.ExecuteSql(sql.ToString(), "insert");
+            sql.Append("values (messagelog_seq.nextval,sysdate,:Man,:Content,:Result,:Search,:Code)");
+            dh.ExecuteSql(sql.ToString(), "insert", inMan, Content, Result, Search, Code);
 
         }
         /// <summary>
@@ -916,6 +917,7 @@ namespace MES接口
             Console.WriteLine(dh.getRowCount("Make"));
             string strsql = "update MakeSerial set ms_mac=:iMac ,ms_bt=:iBT ,ms_othcode1=:iCode1,ms_othcode2=:iCode2,ms_othcode3=:iCode3 where ms_sncode=:iSnCode";
             dh.ExecuteSql(strsql, "update", new object[] { iMac, iBT, iCode1, iCode2, iCode3, iSnCode });
+            dh.Dispose();
             return true;
         }
         /// <summary>
@@ -974,8 +976,8 @@ namespace MES接口
         public static bool SetIMEIInfo(string iSnCode, string iMakeCode, string iIMEI1, string iIMEI2, string iIMEI3, string iMEID, string iNetCode, string iPSN, string iMac, string iBT, string iCode1, string iCode2, string iCode3, out string oErrorMessage)
         {
             oErrorMessage = "";
-            dh.UpdateByCondition("MakeSerial", "ms_mac='"+iMac+"',ms_bt='"+iBT+"',ms_imei1='"+iIMEI1+"',ms_imei2='"+iIMEI2+"',ms_imei3='"+iIMEI3+"',ms_netcode='"+iNetCode+"',ms_psn='"+iPSN+"',ms_othcode1='"+iCode1+"',ms_othcode2='"+iCode2+"',ms_othcode3='"+iCode3+"'",
-                "ms_sncode='" + iSnCode + "'");
+            dh.UpdateByCondition("MakeSerial", "ms_mac=:Mac,ms_bt=:BT,ms_imei1=:IMEI1,ms_imei2=:IMEI2,ms_imei3=:IMEI3,ms_meid=:MEID,ms_netcode=:NetCode,ms_psn=:PSN,ms_othcode1=:Code1,ms_othcode2=:Code2,ms_othcode3=:Code3",
+                "ms_sncode=:SnCode", iMac, iBT, iIMEI1, iIMEI2, iIMEI3, iMEID, iNetCode, iPSN, iCode1, iCode2, iCode3, iSnCode);
             
             return true;
 
@@ -1006,25 +1008,26 @@ namespace MES接口
             sql.Clear();
             sql.Append("insert into makebad(mb_id,mb_makecode,mb_mscode,mb_sncode,mb_inman,");
             sql.Append("mb_indate,mb_stepcode,mb_sourcecode,mb_badcode,mb_badtable,mb_soncode,mb_status,mb_badremark)");
-            sql.Append("select makebad_seq.nextval,ma_code,ms_code,ms_sncode,'" + iUserName + "',sysdate,'" + stepCode + "',ms_sourcecode,:bc_code,'',");
+            sql.Append("select makebad_seq.nextval,ma_code,ms_code,ms_sncode,:mb_inman,sysdate,:mb_stepcode,ms_sourcecode,:bc_code,'',");
             sql.Append("sp_soncode,'0',:bc_remark from make left join makeSerial on ms_makecode=ma_code left join stepProduct on ");
-            sql.Append("sp_mothercode=ma_prodcode and sp_stepcode=ms_nextstepcode where ms_sncode='" + iSnCode + "'");
-            dh.BatchInsert(sql.ToString(), new object[][]{ new string[] {"bc_code","bc_remark"},iBadCode,iBadRemark });         
+            sql.Append("sp_mothercode=ma_prodcode and sp_stepcode=ms_nextstepcode where ms_sncode=:ms_sncode");
+            dh.BatchInsert(sql.ToString(), new object[][]{ new string[] {"mb_inman","mb_stepcode","bc_code","bc_remark","ms_sncode"},Enumerable.Repeat(iUserName, iBadCode.Length).ToArray(),
+                Enumerable.Repeat(stepCode, iBadCode.Length).ToArray(),iBadCode,iBadRemark,Enumerable.Repeat(iSnCode, iBadCode.Length).ToArray() });         
             //更新序列号状态
-            string TempField = dh.getFieldDataByCondition("step", "st_rstepcode", "st_code='" + stepCode + "'").ToString();
+            string TempField = dh.getFieldDataByCondition("step", "st_rstepcode", "st_code=:StepCode", stepCode).ToString();
             sql.Clear();
-            sql.Append("update makeserial set ms_status = 3,ms_nextstepcode ='" + TempField + "', ");
-            sql.Append("ms_stepcode ='" + stepCode + "' where ms_sncode ='" + iSnCode + "' and ms_makecode ='" + iMakeCode + "'");
-            dh.ExecuteSql(sql.ToString(), "update");
+            sql.Append("update makeserial set ms_status = 3,ms_nextstepcode =:NextStep, ");
+            sql.Append("ms_stepcode =:StepCode where ms_sncode =:SnCode and ms_makecode =:MakeCode");
+            dh.ExecuteSql(sql.ToString(), "update", TempField, stepCode, iSnCode, iMakeCode);
             //更新制造单的不良数
-            dh.UpdateByCondition("makecraftdetail", "mcd_inqty=mcd_inqty+1,mcd_outqty = mcd_outqty + 1", "mcd_macode='"+iMakeCode+"' and mcd_stepcode='"+stepCode+"'");
+            dh.UpdateByCondition("makecraftdetail", "mcd_inqty=mcd_inqty+1,mcd_outqty = mcd_outqty + 1", "mcd_macode=:MakeCode and mcd_stepcode=:StepCode", iMakeCode, stepCode);
             //更新序列号的已完成工序
-            dh.UpdateByCondition("makeserial", "ms_paststep = ms_paststep ||'," + stepCode + "'", "ms_sncode='" + iSnCode + "'");
+            dh.UpdateByCondition("makeserial", "ms_paststep = ms_paststep ||','||:StepCode", "ms_sncode=:SnCode", stepCode, iSnCode);
             sql.Clear();
             sql.Append("Update makeserial set ms_nextstepcode=(select mcd_nextstepcode from  ");
-            sql.Append("makeCraftdetail  where mcd_macode ='" + iMakeCode + "' and mcd_stepcode ='" + stepCode + "'),");
-            sql.Append("ms_status = 1,ms_stepcode ='" + stepCode + "' where ms_sncode ='" + iSnCode + "'");
-            dh.ExecuteSql(sql.ToString(), "update");
+            sql.Append("makeCraftdetail  where mcd_macode =:MakeCode and mcd_stepcode =:StepCode),");
+            sql.Append("ms_status = 1,ms_stepcode =:MsStepCode where ms_sncode =:SnCode and ms_status<>3");
+            dh.ExecuteSql(sql.ToString(), "update", iMakeCode, stepCode, stepCode, iSnCode);
             InsertMakeProcess(iSnCode, iMakeCode, iResult, iUserName);
             //更新表单的完成状态
             SetCollectionFinish(iSnCode, iMakeCode, iUserName, iSourceCode, out oErrorMessage);
@@ -1057,23 +1060,23 @@ namespace MES接口
                 sql.Clear();
                 sql.Append("select nvl(cd_ifreduce,0) cd_ifreduce  from craft left join ");
                 sql.Append("craftdetail on cd_crid=cr_id where cr_code=(select ma_craftcode  from makeserial left join make on ma_code = ms_makecode ");
-                sql.Append("where ms_sncode = '" + iSnCode + "') and cd_stepcode='" + stepCode + "'");
-                DataTable temp = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
+                sql.Append("where ms_sncode = :SnCode) and cd_stepcode=:StepCode");
+                DataTable temp = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iSnCode, stepCode);
                 sql.Clear();
                 string ReduceIf = temp.Rows[0][0].ToString();
 
                 if (ReduceIf == "-1")
                 {
                     sql.Clear();
-                    sql.Append("select msl_location,msl_table, max(msl_baseqty) baseqty from makesmtlocation where msl_makecode='" + iMakeCode + "' and ");
-                    sql.Append("msl_linecode='" + lineCode + "' and msl_status=0 and msl_remainqty>0 and msl_invalidtime is null group by msl_location,msl_table");
-                    temp = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
+                    sql.Append("select msl_location,msl_table, max(msl_baseqty) baseqty from makesmtlocation where msl_makecode=:MakeCode and ");
+                    sql.Append("msl_linecode=:LineCode and msl_status=0 and msl_remainqty>0 and msl_invalidtime is null group by msl_location,msl_table");
+                    temp = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iMakeCode, lineCode);
                     for (int i = 0; i < temp.Rows.Count; i++)
                     {
                         sql.Clear();
-                        sql.Append("select msl_id,msl_remainqty from makesmtlocation where msl_makecode='" + iMakeCode + "' and msl_linecode='" + lineCode + "' ");
+                        sql.Append("select msl_id,msl_remainqty from makesmtlocation where msl_makecode=:MakeCode and msl_linecode=:LineCode ");
                         sql.Append("and msl_status=0 and msl_remainqty>0 and msl_invalidtime is null and rownum<3 order by msl_id asc ");
-                        DataTable temp2 = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
+                        DataTable temp2 = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iMakeCode, lineCode);
                         for (int j = 0; j < temp2.Rows.Count; j++)
                         {
                             double val = Convert.ToDouble(temp.Rows[i]["baseqty"]);
@@ -1107,9 +1110,9 @@ namespace MES接口
                     }
                     sql.Clear();
                     sql.Append("insert into ReduceStepRecord (rsd_id,rsd_macode,rsd_maprodcode,rsd_table,rsd_sncode,rsd_linecode,rsd_sourcecode) select ");
-                    sql.Append("ReduceStepRecord_SEQ.nextval,'"+iMakeCode+"',ma_prodcode,'','"+iSnCode+"','"+lineCode+"','"+iSourceCode+"' ");
-                    sql.Append("from make where ma_code='"+iMakeCode+"'");
-                    dh.ExecuteSql(sql.ToString(),"insert");
+                    sql.Append("ReduceStepRecord_SEQ.nextval,:MakeCode,ma_prodcode,'',:SnCode,:LineCode,:SourceCode ");
+                    sql.Append("from make where ma_code=:MaCode");
+                    dh.ExecuteSql(sql.ToString(),"insert", iMakeCode, iSnCode, lineCode, iSourceCode, iMakeCode);
                 }
             }
             return true;
@@ -1131,9 +1134,9 @@ namespace MES接口
             string stepCode = "";
             string stepName = "";
 
-            string Remain = dh.getFieldDataByCondition("barcode", "bar_remain", "bar_code='" + iBarcode + "'").ToString();
+            string Remain = dh.getFieldDataByCondition("barcode", "bar_remain", "bar_code=:Barcode", iBarcode).ToString();
             GetStepCodeAndNameBySource(iSourceCode, ref stepCode, ref stepName);            
-            DataTable temp = (DataTable)dh.ExecuteSql("select cm_id from craftmaterial  where cm_sncode='" + iSnCode + "' and cm_barcode='" + iBarcode + "' and cm_soncode='"+iSonCode+"'", "select");
+            DataTable temp = (DataTable)dh.ExecuteSql("select cm_id from craftmaterial  where cm_sncode=:SnCode and cm_barcode=:Barcode and cm_soncode=:SonCode", "select", iSnCode, iBarcode, iSonCode);
             if (temp.Rows.Count > 0)
             {
                 oErrorMessage = "条码已经上料";
@@ -1147,11 +1150,11 @@ namespace MES接口
                     sql.Append("insert into Craftmaterial (cm_id,cm_makecode,cm_maid,cm_maprodcode, cm_soncode,cm_mscode");
                     sql.Append(",cm_sncode,cm_stepcode,cm_stepname, cm_craftcode, cm_craftname, cm_barcode, cm_inqty,");
                     sql.Append("cm_indate,cm_inman,cm_linecode,cm_wccode,cm_sourcecode,cm_spid,cm_mccode) select Craftmaterial_seq.nextval,");
-                    sql.Append("ma_code,ma_id,ma_prodcode,'"+iSonCode+"',ms_code,ms_sncode,mcd_stepcode,'" + stepName + "',ma_craftcode, ma_craftname,");
-                    sql.Append("'" + iBarcode + "','" + Remain + "',sysdate,'" + iUserName + "',ma_linecode,ma_wccode,'" + stepCode + "',sp_id,mcd_mccode from make left join makeserial ");
-                    sql.Append("on ms_makecode=ma_code left join makecraftdetail on mcd_macode=ma_code and mcd_stepcode='" + stepCode + "' left join stepProduct ");
-                    sql.Append("on sp_mothercode=ma_prodcode and  sp_stepcode=ms_nextstepcode where ms_sncode='" + iSnCode + "' and sp_id='"+iSonID+"'");
-                    dh.ExecuteSql(sql.ToString(), "insert");
+                    sql.Append("ma_code,ma_id,ma_prodcode,:SonCode,ms_code,ms_sncode,mcd_stepcode,:StepName,ma_craftcode, ma_craftname,");
+                    sql.Append(":Barcode,:Remain,sysdate,:UserName,ma_linecode,ma_wccode,:SourceCode,sp_id,mcd_mccode from make left join makeserial ");
+                    sql.Append("on ms_makecode=ma_code left join makecraftdetail on mcd_macode=ma_code and mcd_stepcode=:StepCode left join stepProduct ");
+                    sql.Append("on sp_mothercode=ma_prodcode and  sp_stepcode=ms_nextstepcode where ms_sncode=:SnCode and sp_id=:SonID");
+                    dh.ExecuteSql(sql.ToString(), "insert", iSonCode, stepName, iBarcode, Remain, iUserName, stepCode, stepCode, iSnCode, iSonID);
                     if (UpdateMakeMessage(iSnCode,iMakeCode, iSourceCode, iUserName, "上料成功", out oErrorMessage))
                     {
                         return true;
@@ -1167,11 +1170,11 @@ namespace MES接口
                     sql.Append("insert into Craftmaterial (cm_id ,cm_makecode,cm_maid,cm_maprodcode, cm_soncode, cm_mscode, cm_sncode, cm_stepcode, cm_stepname,");
                     sql.Append("cm_craftcode,cm_craftname,cm_barcode,cm_inqty,cm_indate,cm_inman,cm_linecode,cm_wccode,cm_sourcecode,cm_spid,cm_mccode)");
                     sql.Append("select Craftmaterial_seq.nextval, ma_code, ma_id, ma_prodcode, sp_soncode,ms_code,ms_sncode,mcd_stepcode,");
-                    sql.Append("mcd_stepname,ma_craftcode,ma_craftname,'" + iBarcode + "',1,sysdate,'" + iUserName + "',ma_linecode,ma_wccode,");
-                    sql.Append("'" + iSourceCode + "','"+iSonID+"',mcd_mccode from make left join makecraftdetail on mcd_macode=ma_code  left join stepproduct on sp_stepcode=mcd_stepcode ");
+                    sql.Append("mcd_stepname,ma_craftcode,ma_craftname,:Barcode,1,sysdate,:UserName,ma_linecode,ma_wccode,");
+                    sql.Append(":SourceCode,:SonID,mcd_mccode from make left join makecraftdetail on mcd_macode=ma_code  left join stepproduct on sp_stepcode=mcd_stepcode ");
                     sql.Append("and sp_craftcode=ma_craftcode and sp_mothercode = ma_prodcode left join makeserial on ms_makecode=ma_code ");
-                    sql.Append("where ma_code='" + iMakeCode + "'and sp_id=" + iSonID + " and mcd_stepcode = '"+stepCode+"' and ms_sncode='"+iSnCode+"'");
-                    dh.ExecuteSql(sql.ToString(), "insert");
+                    sql.Append("where ma_code=:MakeCode and sp_id=:SpID and mcd_stepcode = :StepCode and ms_sncode=:SnCode");
+                    dh.ExecuteSql(sql.ToString(), "insert", iBarcode, iUserName, iSourceCode, iSonID, iMakeCode, iSonID, stepCode, iSnCode);
                     if (UpdateMakeMessage(iSnCode, iMakeCode, iSourceCode, iUserName, "上料成功", out oErrorMessage))
                     {
                         return true;
@@ -1204,7 +1207,7 @@ namespace MES接口
             oErrorMessage = "";
             string MakeCode = "";
 
-            DataTable temp = (DataTable)dh.ExecuteSql("select  ms_status,ms_stepcode,ms_nextstepcode  from  makeserial  where  ms_sncode='" + iBarCode + "'", "select");
+            DataTable temp = (DataTable)dh.ExecuteSql("select  ms_status,ms_stepcode,ms_nextstepcode  from  makeserial  where  ms_sncode=:Barcode", "select", iBarCode);
             if (temp.Rows.Count > 0)
             {
                 string status = temp.Rows[0]["ms_status"].ToString();
@@ -1225,7 +1228,7 @@ namespace MES接口
                 }
                 else
                 {
-                    temp = (DataTable)dh.ExecuteSql("select * from craftmaterial where cm_sncode='" + iSnCode + "'", "select");
+                    temp = (DataTable)dh.ExecuteSql("select * from craftmaterial where cm_sncode=:SnCode", "select", iSnCode);
                     if (temp.Rows.Count > 0)
                     {
 
@@ -1241,7 +1244,7 @@ namespace MES接口
             }
             if (oErrorMessage == "")
             {
-                temp = (DataTable)dh.ExecuteSql("select cm_id,cm_stepcode,ms_makecode,cm_mccode from craftmaterial left join makeserial on cm_makecode=ms_makecode and cm_sncode=ms_sncode where ms_sncode='" + iSnCode + "' and cm_barcode='" + iBarCode + "'", "select");
+                temp = (DataTable)dh.ExecuteSql("select cm_id,cm_stepcode,ms_makecode,cm_mccode from craftmaterial left join makeserial on cm_makecode=ms_makecode and cm_sncode=ms_sncode where ms_sncode=:SnCode and cm_barcode=:Barcode", "select", iSnCode, iBarCode);
                 if (temp.Rows.Count > 0)
                 {
                     string cm_id = temp.Rows[0]["cm_id"].ToString();
@@ -1250,10 +1253,10 @@ namespace MES接口
                     string cm_mccode= temp.Rows[0]["cm_mccode"].ToString();
                     dh.ExecuteSql("delete from Craftmaterial where cm_id=" + cm_id, "delete");
                     InsertMakeProcess(iSnCode, MakeCode, "下料成功", iUserName);
-                    int count = dh.getRowCount("craftMaterial", "cm_mccode='"+cm_mccode+"' and cm_stepcode='" + cm_stepcode + "' and cm_sncode='" + iSnCode + "'");
+                    int count = dh.getRowCount("craftMaterial", "cm_mccode=:McCode and cm_stepcode=:StepCode and cm_sncode=:SnCode", cm_mccode, cm_stepcode, iSnCode);
                     if (count == 0)
                     {
-                        dh.UpdateByCondition("makecraftdetail ", "mcd_inqty=mcd_inqty-1,mcd_outqty=mcd_outqty-1,mcd_okqty = mcd_okqty - 1", "mcd_mccode='" + cm_mccode + "' and mcd_stepcode='" + cm_stepcode + "'");
+                        dh.UpdateByCondition("makecraftdetail ", "mcd_inqty=mcd_inqty-1,mcd_outqty=mcd_outqty-1,mcd_okqty = mcd_okqty - 1", "mcd_mccode=:McCode and mcd_stepcode=:StepCode", cm_mccode, cm_stepcode);
                     }
                 }
                 return true;
@@ -1283,15 +1286,15 @@ namespace MES接口
                 iResult = "测试合格";
             }
             GetStepCodeAndNameAndLineBySource(iSourceCode, ref stepCode, ref stepName, ref LineCode);
-            string IfInput = dh.getFieldDataByCondition("make left join craft on cr_code=ma_craftcode left join craftdetail on cd_crid=cr_id", "cd_ifinput", "ma_code='"+iMakeCode+"' and cd_stepcode='"+stepCode+"'").ToString();
+            string IfInput = dh.getFieldDataByCondition("make left join craft on cr_code=ma_craftcode left join craftdetail on cd_crid=cr_id", "cd_ifinput", "ma_code=:MakeCode and cd_stepcode=:StepCode", iMakeCode, stepCode).ToString();
             string MaBatchNumber = dh.GetConfig("BatchNumber","MESSetting").ToString();
             if (IfInput != "0")
             {
                 sql.Clear();
                 sql.Append("select wm_concat(mss_prodcode) code,count(1) cn from (select sum(nvl(mss_remain,0))remain,mss_prodcode,max(mss_baseqty) mss_baseqty ");
-                sql.Append("from makesourcestock where mss_makecode='" + iMakeCode + "' and mss_stepcode='" + stepCode + "' ");
-                sql.Append("and mss_linecode='" + LineCode + "' group by mss_prodcode)T where T.remain<mss_baseqty and rownum<20");
-                DataTable SourceCheck = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
+                sql.Append("from makesourcestock where mss_makecode=:MakeCode and mss_stepcode=:StepCode ");
+                sql.Append("and mss_linecode=:LineCode group by mss_prodcode)T where T.remain<mss_baseqty and rownum<20");
+                DataTable SourceCheck = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iMakeCode, stepCode, LineCode);
                 if (MaBatchNumber != "0")
                 {
                     if (SourceCheck.Rows[0]["cn"].ToString() != "0")
@@ -1304,16 +1307,16 @@ namespace MES接口
                 {
                     sql.Clear();
                     sql.Append("select mss_prodcode , max(mss_baseqty) baseqty from makesourcestock ");
-                    sql.Append("where mss_makecode='" + iMakeCode + "' and mss_stepcode='" + stepCode + "'  and mss_linecode='" + LineCode + "' group by mss_prodcode");
-                    DataTable prodCode = (DataTable)dh.ExecuteSql(sql.ToString(), "select");
+                    sql.Append("where mss_makecode=:MakeCode and mss_stepcode=:StepCode  and mss_linecode=:LineCode group by mss_prodcode");
+                    DataTable prodCode = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iMakeCode, stepCode, LineCode);
                     for (int a = 0; a < prodCode.Rows.Count; a++)
                     {
                         string prod = prodCode.Rows[a]["mss_prodcode"].ToString();
                         int tempbase = int.Parse(prodCode.Rows[a]["baseqty"].ToString());
                         sql.Clear();
-                        sql.Append("select mss_remain,mss_useqty,mss_id ,mss_barcode from makesourcestock where mss_makecode='" + iMakeCode + "' and ");
-                        sql.Append("mss_stepcode='" + stepCode + "' and mss_prodcode='" + prod + "'  and mss_linecode='" + LineCode + "'  and mss_remain >0 order by mss_id  asc");
-                        DataTable ss = ((DataTable)dh.ExecuteSql(sql.ToString(), "select"));
+                        sql.Append("select mss_remain,mss_useqty,mss_id ,mss_barcode from makesourcestock where mss_makecode=:MakeCode and ");
+                        sql.Append("mss_stepcode=:StepCode and mss_prodcode=:ProdCode  and mss_linecode=:LineCode  and mss_remain >0 order by mss_id  asc");
+                        DataTable ss = ((DataTable)dh.ExecuteSql(sql.ToString(), "select", iMakeCode, stepCode, prod, LineCode));
 
                         for (int i = 0; i < ss.Rows.Count; i++)
                         {
@@ -1341,16 +1344,16 @@ namespace MES接口
                     }
                 }
             }
-            dh.UpdateByCondition("makecraftdetail ", "mcd_inqty=mcd_inqty+1,mcd_outqty = mcd_outqty + 1,mcd_okqty = mcd_okqty + 1", "mcd_macode='" + iMakeCode + "' and mcd_stepcode='" + stepCode + "'");
-            dh.UpdateByCondition("makeserial", "ms_paststep = ms_paststep || '," + stepCode + "'", "ms_sncode='" + iSnCode + "'");
-            dh.UpdateByCondition("makeserial", "ms_nextstepcode=(select mcd_nextstepcode from makeCraftdetail  where mcd_macode ='" + iMakeCode + "' and mcd_stepcode ='" + stepCode + "'),ms_status = 1,ms_stepcode ='" + stepCode + "'", "ms_sncode='" + iSnCode + "'");               
+            dh.UpdateByCondition("makecraftdetail ", "mcd_inqty=mcd_inqty+1,mcd_outqty = mcd_outqty + 1,mcd_okqty = mcd_okqty + 1", "mcd_macode=:MakeCode and mcd_stepcode=:StepCode", iMakeCode, stepCode);
+            dh.UpdateByCondition("makeserial", "ms_paststep = ms_paststep || ','||:StepCode", "ms_sncode=:SnCode", stepCode, iSnCode);
+            dh.UpdateByCondition("makeserial", "ms_nextstepcode=(select mcd_nextstepcode from makeCraftdetail  where mcd_macode =:MakeCode and mcd_stepcode =:StepCode),ms_status = 1,ms_stepcode =:MsStepCode", "ms_sncode=:SnCode", iMakeCode, stepCode, stepCode, iSnCode);               
             InsertMakeProcess(iSnCode, iMakeCode, iResult, iUserName);
             //判定当前序列号是否走完所有工序更改序列号状态
-            object TempObj = dh.getFieldDataByCondition("makecraftdetail", "mcd_nextstepcode", "mcd_macode='" + iMakeCode + "' and mcd_stepcode='" + stepCode + "'");
+            object TempObj = dh.getFieldDataByCondition("makecraftdetail", "mcd_nextstepcode", "mcd_macode=:MakeCode and mcd_stepcode=:StepCode", iMakeCode, stepCode);
             if (TempObj == null || TempObj.ToString() == "")
             {
-                dh.UpdateByCondition("makeserial", "ms_status=2", "ms_sncode='" + iSnCode + "'");
-                dh.UpdateByCondition("make", "ma_madeqty=ma_madeqty+1", "ma_code='" + iMakeCode + "'");
+                dh.UpdateByCondition("makeserial", "ms_status=2", "ms_sncode=:SnCode", iSnCode);
+                dh.UpdateByCondition("make", "ma_madeqty=ma_madeqty+1", "ma_code=:MakeCode", iMakeCode);
             }
             SetCollectionFinish(iSnCode, iMakeCode, iUserName, iSourceCode, out oErrorMessage);    
             return true;
@@ -1364,7 +1367,7 @@ namespace MES接口
         /// <param name="LineCode"></param>
         private static void GetStepCodeAndNameAndLineBySource(string Source, ref string StepCode, ref string StepName, ref string LineCode)
         {
-            DataTable temp = dh.getFieldsDataByCondition("source", new string[] { "sc_stepcode", "sc_stepname","sc_linecode" }, "sc_code='" + Source + "'");
+            DataTable temp = dh.getFieldsDataByCondition("source", new string[] { "sc_stepcode", "sc_stepname","sc_linecode" }, "sc_code=:Source", Source);
             StepCode = temp.Rows[0]["sc_stepcode"].ToString();
             StepName = temp.Rows[0]["sc_stepname"].ToString();
             LineCode = temp.Rows[0]["sc_linecode"].ToString();
@@ -1377,7 +1380,7 @@ namespace MES接口
         /// <param name="StepName"></param>
         private static void GetStepCodeAndNameBySource(string Source, ref string StepCode, ref string StepName)
         {
-            DataTable temp = dh.getFieldsDataByCondition("source", new string[] { "sc_stepcode", "sc_stepname","sc_linecode" }, "sc_code='" + Source + "'");
+            DataTable temp = dh.getFieldsDataByCondition("source", new string[] { "sc_stepcode", "sc_stepname","sc_linecode" }, "sc_code=:Source", Source);
             StepCode = temp.Rows[0]["sc_stepcode"].ToString();
             StepName = temp.Rows[0]["sc_stepname"].ToString();
         }
@@ -1388,7 +1391,7 @@ namespace MES接口
         /// <returns></returns>
         private static string GetStepCodeBySource(string Source)
         {            
-            return dh.getFieldDataByCondition("source", "sc_stepcode", "sc_code='" + Source + "'").ToString();
+            return dh.getFieldDataByCondition("source", "sc_stepcode", "sc_code=:Source", Source).ToString();
         }
         /// <summary>
         /// 将传入的数字补位至制定长度
@@ -1414,7 +1417,7 @@ namespace MES接口
         public static string GetOutBoxCode(string pr_id, string kind)
         {
             StringBuilder TempBarcode = new StringBuilder();
-            object TempObj = dh.getFieldDataByCondition("product", "pr_tracekind", "pr_id=" + pr_id);
+            object TempObj = dh.getFieldDataByCondition("product", "pr_tracekind", "pr_id=:ID", pr_id);
             if (TempObj.ToString() != "")
             {
                 if (  (kind.Equals("1") && TempObj.ToString() =="1" )  ||( kind.Equals("2") && TempObj.ToString() == "2"))
@@ -1447,7 +1450,7 @@ namespace MES接口
         /// <param name="iMakeCode"></param>
         public static void UpDateNextStepCode(string iSnCode,string iMakeCode)
         {
-            dh.ExecuteSql("update makeserial set ms_stepcode=(select mcd_nextstepcode from makecraftdetail where mcd_macode='"+iMakeCode+"' and mcd_stepcode=ms_stepcode) where ms_sncode='"+iSnCode+"'","update");
+            dh.ExecuteSql("update makeserial set ms_stepcode=(select mcd_nextstepcode from makecraftdetail where mcd_macode=:MakeCode and mcd_stepcode=ms_stepcode) where ms_sncode=:SnCode","update", iMakeCode, iSnCode);
         }
 
         #endregion

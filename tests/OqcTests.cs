@@ -56,8 +56,12 @@ namespace MES接口.Tests
             Assert.True(LogicHandler.CheckNextStepIfQC("QCM", "QCB", "QCCR", "QCE", out error));
             Assert.Equal("2", Db.Value("select ma_nowcheckqty from make where ma_code='QCM'"));
             Assert.True(LogicHandler.CheckNextStepIfQC("QCM", "QCB", "QCCR", "QCE", out error));
-            Assert.Equal("501|2|UNCHECK|QCE", Db.Value("select ob_checkno||'|'||ob_batchqty||'|'||ob_status||'|'||ob_checkman from oqcbatch where ob_checkno='501'"));
+            Assert.Equal("500|2|UNCHECK|QCE", Db.Value("select ob_checkno||'|'||ob_batchqty||'|'||ob_status||'|'||ob_checkman from oqcbatch where ob_checkno='500'"));
+            Assert.Equal("QC-1", Db.Value("select wm_concat(obd_sncode) from oqcbatchdetail where obd_checkno='500'"));
             Assert.Equal("501|0", Db.Value("select ma_checkno||'|'||ma_nowcheckqty from make where ma_code='QCM'"));
+            Db.Serial("QC", "QC-2", "B");
+            Assert.True(LogicHandler.CheckNextStepIfQC("QCM", "QCB", "QCCR", "QCE", out error));
+            Assert.Equal("QC-1:500,QC-2:501", Db.Value("select wm_concat(ms_sncode||':'||ms_checkno) from (select * from makeserial where ms_makecode='QCM' order by ms_sncode) t"));
         }
 
         [Fact]

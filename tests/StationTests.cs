@@ -54,7 +54,9 @@ namespace MES接口.Tests
         public void CheckCurrentStep_compares_the_serials_step_with_the_stations()
         {
             Db.Line("CC");
+            Db.Run("insert into makeserial (ms_sncode, ms_makecode, ms_nextstepcode) values ('CC-1', 'CCX', 'CCC')");
             Db.Serial("CC", "CC-1", "B");
+            new LogicHandler(); // a second station screen
             string error;
             Assert.True(LogicHandler.CheckCurrentStep("CC-1", "CCM", "CCS2", "Make!PackageCollection", out error));
             Assert.False(LogicHandler.CheckCurrentStep("", "CCM", "CCS2", "Make!PackageCollection", out error));
@@ -199,8 +201,8 @@ namespace MES接口.Tests
         [Fact]
         public void InsertMessageLog_writes_a_row()
         {
-            LogicHandler.InsertMessageLog("ML", "内容", "OK", "select 1", "C1");
-            Assert.Equal("内容|OK|select 1|C1", Db.Value("select ml_content||'|'||ml_result||'|'||ml_search||'|'||code from messagelog where ml_man='ML'"));
+            LogicHandler.InsertMessageLog("ML", "内容", "OK", "select 1 from make where ma_code='M1'", "C1");
+            Assert.Equal("内容|OK|select 1 from make where ma_code='M1'|C1", Db.Value("select ml_content||'|'||ml_result||'|'||ml_search||'|'||code from messagelog where ml_man='ML'"));
         }
     }
 }

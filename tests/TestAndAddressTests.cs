@@ -20,11 +20,13 @@ namespace MES接口.Tests
             Db.Line("NG");
             Db.Serial("NG", "NG-1", "B");
             Db.Run("insert into stepproduct (sp_id, sp_mothercode, sp_soncode, sp_stepcode) values (31, 'NGP', 'NG-SON', 'NGB')");
+            Db.Run("insert into step values ('NGB', 'NGA')");
             string error;
             Assert.True(LogicHandler.SetTestNGDetail("NG-1", "NGM", "NGE", "NGS2", "", new[] { "E1", "E2" }, new[] { "短路", "开路" }, out error));
+            Db.Run("delete from step where st_code='NGB'");
             Assert.Equal("E1|短路|NGB|NG-SON,E2|开路|NGB|NG-SON", Db.Value("select wm_concat(mb_badcode||'|'||mb_badremark||'|'||mb_stepcode||'|'||mb_soncode) from makebad where mb_sncode='NG-1'"));
             Assert.Equal("1|1|0", Db.Value("select mcd_inqty||'|'||mcd_outqty||'|'||mcd_okqty from makecraftdetail where mcd_macode='NGM' and mcd_stepcode='NGB'"));
-            Assert.Equal(",NGB|NGC", Db.Value("select ms_paststep||'|'||ms_nextstepcode from makeserial where ms_sncode='NG-1'"));
+            Assert.Equal(",NGB|NGA|3", Db.Value("select ms_paststep||'|'||ms_nextstepcode||'|'||ms_status from makeserial where ms_sncode='NG-1'"));
             Assert.Equal("NGB|检查未通过", Db.Value("select wm_concat(mp_stepcode||'|'||mp_result) from makeprocess where mp_sncode='NG-1'"));
         }
 
@@ -82,12 +84,17 @@ namespace MES接口.Tests
         {
             Db.Run("insert into makeserial (ms_sncode, ms_makecode, ms_indate) values ('SA-1', 'SAM', sysdate)");
             string i1, i2, i3, meid, net, psn, mac, bt, c1, c2, c3, error;
-            Assert.True(LogicHandler.SetAddressInfo("SA-1", "AA:BB", "BT1", "X1", "X2", "X3", out error));
+            string sessions = "select count(1) from information_schema.processlist where user='mes'", before = Db.Value(sessions);
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.True(LogicHandler.SetAddressInfo("SA-1", "AA:BB", "BT1", "X1", "X2", "X3", out error));
+            }
+            Assert.InRange(int.Parse(Db.Value(sessions)), 0, int.Parse(before) + 1);
             Assert.True(LogicHandler.GetSNAllInfo("SA-1", out i1, out i2, out i3, out meid, out net, out psn, out mac, out bt, out c1, out c2, out c3, out error));
             Assert.Equal("AA:BB|BT1|X1|X2|X3", string.Join("|", mac, bt, c1, c2, c3));
             Assert.True(LogicHandler.SetIMEIInfo("SA-1", "SAM", "I1", "I2", "I3", "E1", "N1", "P1", "CC:DD", "BT2", "Y1", "Y2", "Y3", out error));
             Assert.True(LogicHandler.GetSNAllInfo("SA-1", out i1, out i2, out i3, out meid, out net, out psn, out mac, out bt, out c1, out c2, out c3, out error));
-            Assert.Equal("I1|I2|I3|N1|P1|CC:DD|BT2|Y1|Y2|Y3", string.Join("|", i1, i2, i3, net, psn, mac, bt, c1, c2, c3));
+            Assert.Equal("I1|I2|I3|E1|N1|P1|CC:DD|BT2|Y1|Y2|Y3", string.Join("|", i1, i2, i3, meid, net, psn, mac, bt, c1, c2, c3));
             Assert.False(LogicHandler.GetSNAllInfo("SA-9", out i1, out i2, out i3, out meid, out net, out psn, out mac, out bt, out c1, out c2, out c3, out error));
             Assert.Equal("当前序列号不存在", error);
         }

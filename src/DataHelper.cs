@@ -332,8 +332,7 @@ namespace MES接口
             //获取表的列类型
             StringBuilder param = new StringBuilder();
             //查出所有字段类型
-            DataTable dt = new DataTable();
-            dt = GetColumnDataType(TableName);
+            DataTable dt = GetColumnDataType(TableName);
             for (int k = 0; k < dt.Rows.Count; k++)
             {
                 param.Append("#" + dt.Rows[k]["Column_Name"].ToString());
@@ -450,7 +449,6 @@ namespace MES接口
             {
                 string[] findtoui = dt.Rows[0]["ds_findtoui"].ToString().Split('#');
                 string[] title = dt.Rows[0]["ds_dbcaption"].ToString().Split('#');
-                string table = dt.Rows[0]["ds_tables"].ToString();
                 for (int i = 0; i < findtoui.Length; i++)
                 {
                     findtoui[i] = findtoui[i].Split(',')[0];
@@ -510,7 +508,6 @@ namespace MES接口
             sql.Append("select ");
             string[] headers = new string[dt.Rows.Count];
             string[] captions = new string[dt.Rows.Count];
-            DataTable ResultdDataTable = new DataTable();
             foreach (DataRow myDataRow in dt.Rows)
             {
                 headers[dt.Rows.IndexOf(myDataRow)] = myDataRow[caption].ToString();
@@ -518,13 +515,13 @@ namespace MES接口
                 sql.Append(myDataRow[field] + ",");
             }
             string SQL = sql.Remove(sql.Length - 1, 1).ToString() + " from " + dt.Rows[0][table] + " where " + condition;
-            ResultdDataTable = (DataTable)ExecuteSql(SQL, "select");
+            DataTable ResultDataTable = (DataTable)ExecuteSql(SQL, "select");
             for (int i = 0; i < headers.Length; i++)
             {
-                ResultdDataTable.Columns[i].ColumnName = headers[i];
-                ResultdDataTable.Columns[i].Caption = captions[i];
+                ResultDataTable.Columns[i].ColumnName = headers[i];
+                ResultDataTable.Columns[i].Caption = captions[i];
             }
-            return ResultdDataTable;
+            return ResultDataTable;
         }
         /// <summary>
         /// 返回配置过的表
@@ -568,7 +565,6 @@ namespace MES接口
             sql.Append("select ");
             string[] headers = new string[dt.Rows.Count];
             string[] captions = new string[dt.Rows.Count];
-            DataTable ResultdDataTable = new DataTable();
             foreach (DataRow myDataRow in dt.Rows)
             {
                 headers[dt.Rows.IndexOf(myDataRow)] = myDataRow[caption].ToString();
@@ -576,15 +572,15 @@ namespace MES接口
                 sql.Append(myDataRow[field] + ",");
             }
             string SQL = sql.Remove(sql.Length - 1, 1).ToString() + " from " + dt.Rows[0][table];
-            ResultdDataTable = (DataTable)ExecuteSql(SQL, "select");
+            DataTable ResultDataTable = (DataTable)ExecuteSql(SQL, "select");
             for (int i = 0; i < headers.Length; i++)
             {
-                ResultdDataTable.Columns[i].ColumnName = headers[i];
-                ResultdDataTable.Columns[i].Caption = captions[i];
+                ResultDataTable.Columns[i].ColumnName = headers[i];
+                ResultDataTable.Columns[i].Caption = captions[i];
             }
             da.Dispose();
             command.Dispose();
-            return ResultdDataTable;
+            return ResultDataTable;
         }
         #endregion
 
@@ -741,8 +737,7 @@ namespace MES接口
         //获取SEQ
         public string GetSEQ(string SeqName)
         {
-            DataTable dt = new DataTable();
-            dt = (DataTable)ExecuteSql("SELECT " + SeqName + ".NEXTVAL FROM DUAL", "select");
+            DataTable dt = (DataTable)ExecuteSql("SELECT " + SeqName + ".NEXTVAL FROM DUAL", "select");
             return dt.Rows[0][0].ToString();
         }
 
@@ -778,7 +773,7 @@ namespace MES接口
 
             for (int i = 0; i < param.Length; i++)
             {
-                command.Parameters.Add(new OracleParameter(param[i].ToString(), OracleDbType.Varchar2, param1[i], ParameterDirection.Input));
+                command.Parameters.Add(new OracleParameter(param[i], OracleDbType.Varchar2, param1[i], ParameterDirection.Input));
             }
             command.ExecuteNonQuery();
             command.Dispose();
@@ -807,9 +802,8 @@ namespace MES接口
 
         public object GetConfig(string Code, string Caller)
         {
-            DataTable dt = new DataTable();
             string sql = "select * from configs where code=:Code and caller=:Caller";
-            dt = (DataTable)ExecuteSql(sql, "select", Code, Caller);
+            DataTable dt = (DataTable)ExecuteSql(sql, "select", Code, Caller);
             if (dt.Rows.Count == 0)
             {
                 return "";
@@ -879,7 +873,7 @@ namespace MES接口
                 command.ArrayBindCount = param[1].Length;
                 for (int i = 1; i <= param[0].Length; i++)
                 {
-                    command.Parameters.Add(new OracleParameter(param[0][i - 1].ToString(), OracleDbType.Varchar2, param[i], ParameterDirection.Input));
+                    command.Parameters.Add(new OracleParameter(param[0][i - 1], OracleDbType.Varchar2, param[i], ParameterDirection.Input));
                 }
             }
             command.ExecuteNonQuery();

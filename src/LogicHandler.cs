@@ -96,49 +96,45 @@ namespace MES接口
         /// <returns></returns>
         public static bool CheckCurrentStep(string iSnCode, string iMakeCode, string iSourceCode, string iCaller, out string oErrorMessage)
         {
-            string SNCode = iSnCode;
-            string MakeCode = iMakeCode;
-            string SourceCode = iSourceCode;
             string NextStepCode = "";
             string CheckStep = "";
             string StepName = "";
-            string Caller = iCaller;
             oErrorMessage = "";
-            if (SNCode == "")
+            if (iSnCode == "")
             {
                 oErrorMessage = "序列号不能为空值";
                 return false;
             }
             else
             {
-                NextStepCode = dh.getFieldDataByCondition("makeserial", "ms_nextstepcode", "(ms_sncode=:SnCode or ms_psn=:Psn) and ms_makecode=:MakeCode", SNCode, SNCode, MakeCode).ToString();
+                NextStepCode = dh.getFieldDataByCondition("makeserial", "ms_nextstepcode", "(ms_sncode=:SnCode or ms_psn=:Psn) and ms_makecode=:MakeCode", iSnCode, iSnCode, iMakeCode).ToString();
                 if (NextStepCode != "")
                 {
 
-                    GetStepCodeAndNameBySource(SourceCode, ref CheckStep, ref StepName);
+                    GetStepCodeAndNameBySource(iSourceCode, ref CheckStep, ref StepName);
 
                     if (NextStepCode == CheckStep)
                     {
-                        if (Caller_Field[Caller] != "")
+                        if (Caller_Field[iCaller] != "")
                         {
                             sql.Clear();
                             sql.Append("select count(0) count from makeserial left join make on ma_code=ms_makecode left join craft on cr_code=ma_craftcode ");
                             sql.Append("left join craftdetail on cd_crid=cr_id where ms_sncode=:SnCode"
                                 + " and cd_stepcode=:StepCode"
                                 + " and "
-                                + Caller_Field[Caller] + " <> 0");
-                            if ((dh.ExecuteSql(sql.ToString(), "select", SNCode, CheckStep) as DataTable).Rows[0][0].ToString() != "0")
+                                + Caller_Field[iCaller] + " <> 0");
+                            if ((dh.ExecuteSql(sql.ToString(), "select", iSnCode, CheckStep) as DataTable).Rows[0][0].ToString() != "0")
                             {
                                 return true;
                             }
                             else
                             {
                                 string errorMessage = "";
-                                switch (Caller_Field[Caller])
+                                switch (Caller_Field[iCaller])
                                 {
                                     case "cd_ifinput":
                                         errorMessage = "上料采集";
-                                        if (!CheckMakeStatus(SNCode))
+                                        if (!CheckMakeStatus(iSnCode))
                                         {
                                             oErrorMessage = "工单的状态必须是已下放";
                                             return false;
@@ -146,7 +142,7 @@ namespace MES接口
                                         break;
                                     case "cd_ifoqc":
                                         errorMessage = "OQC";
-                                        if (!CheckMakeStatus(SNCode))
+                                        if (!CheckMakeStatus(iSnCode))
                                         {
                                             oErrorMessage = "工单的状态必须是已下放";
                                             return false;
@@ -154,7 +150,7 @@ namespace MES接口
                                         break;
                                     case "cd_ifpack":
                                         errorMessage = "包装采集";
-                                        if (!CheckMakeStatus(SNCode))
+                                        if (!CheckMakeStatus(iSnCode))
                                         {
                                             oErrorMessage = "工单的状态必须是已下放";
                                             return false;
@@ -162,7 +158,7 @@ namespace MES接口
                                         break;
                                     case "cd_ifsnchange":
                                         errorMessage = "序列转换";
-                                        if (!CheckMakeStatus(SNCode))
+                                        if (!CheckMakeStatus(iSnCode))
                                         {
                                             oErrorMessage = "工单的状态必须是已下放";
                                             return false;
@@ -170,7 +166,7 @@ namespace MES接口
                                         break;
                                     case "cd_iftest":
                                         errorMessage = "测试采集";
-                                        if (!CheckMakeStatus(SNCode))
+                                        if (!CheckMakeStatus(iSnCode))
                                         {
                                             oErrorMessage = "工单的状态必须是已下放";
                                             return false;
@@ -190,7 +186,7 @@ namespace MES接口
                     }
                     else
                     {
-                        oErrorMessage = "序列号" + SNCode
+                        oErrorMessage = "序列号" + iSnCode
                                     + "的当前工序是" + NextStepCode
                                     + "，当前岗位的工序是"
                                     + StepName;
@@ -199,7 +195,7 @@ namespace MES接口
                 }
                 else
                 {
-                    oErrorMessage = "序列号" + SNCode + "无可继续执行工序(已完工或者序列号不存在)";
+                    oErrorMessage = "序列号" + iSnCode + "无可继续执行工序(已完工或者序列号不存在)";
                     return false;
                 }
             }
@@ -581,7 +577,6 @@ namespace MES接口
         /// <returns></returns>
         public static bool GetMakeInfo(string iSnCode, out string oMakeCode,out string oErrorMessage)
         {
-            oMakeCode = "";
             oErrorMessage = "";
             oMakeCode = dh.getFieldDataByCondition("MakeSerial", "ms_makecode", "ms_sncode=:SnCode and ms_indate in (select max(ms_indate) from makeserial where ms_sncode=:MaxSnCode)", iSnCode, iSnCode).ToString();
             if (oMakeCode != "")
@@ -606,9 +601,9 @@ namespace MES接口
         public static DataTable[] GetOQCBatch(string iSnCode, string iOutBoxCode, string iCheckNo,string iOQCStep, out string oErrorMessage)
         {
             oErrorMessage = "";
-            string sql = "";
+            string sql;
             string TempCheckNo = "";
-            DataTable temp=new DataTable();
+            DataTable temp;
             if (iCheckNo != "")
             {
                 return GetBatch(iCheckNo, iOQCStep, out oErrorMessage);
@@ -1080,17 +1075,17 @@ namespace MES接口
                         for (int j = 0; j < temp2.Rows.Count; j++)
                         {
                             double val = Convert.ToDouble(temp.Rows[i]["baseqty"]);
-                            double val2 = Convert.ToDouble(temp2.Rows[j]["msl_remainqty"]);
+                            double RemainQty = Convert.ToDouble(temp2.Rows[j]["msl_remainqty"]);
                             string msl_id = temp2.Rows[j]["msl_id"].ToString();
                             if (val > 0)//RemainQty>val剩余数量大于消耗数，RemainQty==val剩余数等第消耗数,RemainQty小于val剩余数小于消耗数
                             {
-                                if (val2 <= val)//判断消耗数，剩余数等于消耗数
+                                if (RemainQty <= val)//判断消耗数，剩余数等于消耗数
                                 {
                                     sql.Clear();
                                     sql.Append("update makesmtlocation set msl_remainqty=0,msl_invalidtime =sysdate, msl_validtime =(case when msl_validtime ");
                                     sql.Append("is null then sysdate else  msl_validtime end),msl_status=-1 where msl_id=" + msl_id);
                                     dh.ExecuteSql(sql.ToString(), "update");
-                                    val -= val2;
+                                    val -= RemainQty;
                                 }
                                 else
                                 {
@@ -1219,7 +1214,7 @@ namespace MES接口
                 }
                 else if ((status == "0" && (stepcode != iCurrentStep)))
                 {
-                    oErrorMessage = "当前工序不是" + iCurrentStep ?? "";
+                    oErrorMessage = "当前工序不是" + iCurrentStep;
                 }
                 else if (status == "2" && nextstepcode != iCurrentStep)
                 {
@@ -1316,7 +1311,7 @@ namespace MES接口
                         sql.Clear();
                         sql.Append("select mss_remain,mss_useqty,mss_id ,mss_barcode from makesourcestock where mss_makecode=:MakeCode and ");
                         sql.Append("mss_stepcode=:StepCode and mss_prodcode=:ProdCode  and mss_linecode=:LineCode  and mss_remain >0 order by mss_id  asc");
-                        DataTable ss = ((DataTable)dh.ExecuteSql(sql.ToString(), "select", iMakeCode, stepCode, prod, LineCode));
+                        DataTable ss = (DataTable)dh.ExecuteSql(sql.ToString(), "select", iMakeCode, stepCode, prod, LineCode);
 
                         for (int i = 0; i < ss.Rows.Count; i++)
                         {
